@@ -48,7 +48,7 @@ public static class AnlikPano
                 var baslar = id != 0 && (s == 1 || izgara[g, s - 1] != id);
                 var blok = 1;
                 // Only the starting cell gets the run length; the other cells of the run keep
-                // BlokBoyu 1 and BlokBasi false.
+                // BlokUzunlugu 1 and BlokBaslangici false.
                 if (baslar)
                 {
                     while (s + blok <= saatSayisi && izgara[g, s + blok] == id)
@@ -61,10 +61,10 @@ public static class AnlikPano
                     Gun: g,
                     Saat: s,
                     OrtakDersNo: id,
-                    Kapali: !sabitler.Contains((g, s)),
-                    Hareketli: kapaliKumesi.Contains((g, s)),
-                    BlokBasi: baslar,
-                    BlokBoyu: baslar ? blok : 1);
+                    Kapali: kapaliKumesi.Contains((g, s)),
+                    Hareketli: !sabitler.Contains((g, s)),
+                    BlokBaslangici: baslar,
+                    BlokUzunlugu: baslar ? blok : 1);
             }
         }
 

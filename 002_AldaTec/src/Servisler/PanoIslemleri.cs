@@ -272,7 +272,7 @@ public static class PanoIslemleri
             var mus = true;
             foreach (var (gun, saat) in saatler)
             {
-                if (MusaitlikHaritasi.OgretmenDurumu(aday, gun, saat) != MusaitlikHucresiDurumu.Musait)
+                if (MusaitlikHaritasi.OgretmenDurumu(aday, gun, saat) != HucreDurumu.Bos)
                 {
                     mus = false;
                     break;

@@ -28,7 +28,7 @@ public static class SinavDagitimIslemleri
         SinavIslemleri.YerlesimleriYaz(sinav.No, sonuc.Yerlesimler);
         // An empty result sends the exam back to draft instead of leaving it ready.
         sinav.Durum = sonuc.Yerlesimler.Count > 0
-            ? SinavDurumu.Hazir : SinavDurumu.Taslak;
+            ? SinavDurumu.Dagitildi : SinavDurumu.Taslak;
         SinavIslemleri.SinavGuncelle(sinav);
         return sonuc;
     }

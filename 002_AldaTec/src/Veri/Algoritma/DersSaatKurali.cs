@@ -31,8 +31,8 @@ public static class DersSaatKurali
         // wins even when later ones also match.
         var tercih = ayar.Tercihler.FirstOrDefault(t =>
             string.Equals(t.Kategori.Trim(), kategori.Trim(), StringComparison.OrdinalIgnoreCase));
-        // A matched entry whose direction is Secim counts as no preference.
-        return tercih is { Yon: not SaatYonu.Secim } ? tercih : null;
+        // A matched entry whose direction is Yok counts as no preference.
+        return tercih is { Yon: not SaatYonu.Yok } ? tercih : null;
     }
 
     /// <summary>

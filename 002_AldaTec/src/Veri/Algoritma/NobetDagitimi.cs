@@ -358,7 +358,7 @@ public static class NobetDagitimi
     /// <summary>Küçük = daha çok tercih; gün tercihi yoksa etkisiz.</summary>
     private static int GunPuani(Profil p, int gun, NobetGunTercihi tercih)
     {
-        if (tercih == NobetGunTercihi.Karisik) return 0;     // tercih yok → nötr
+        if (tercih == NobetGunTercihi.Farketmez) return 0;     // tercih yok → nötr
         int sira = p.GunYukSirasi[gun];
         // Days without lessons rank last, whichever preference is set.
         if (sira < 0) return int.MaxValue;                   // o gün dersi hiç yok

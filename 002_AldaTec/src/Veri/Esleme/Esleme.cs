@@ -1,4 +1,3 @@
-using AldaTec.Kimlik;
 using System;
 using System.Linq;
 using System.Text.Json;

@@ -458,7 +458,7 @@ public sealed class SinavDeposu
             : default,
         Sure = s.Sure,
         KitapcikSayisi = s.KitapcikSayisi,
-        Durum = s.Durum == (int)SinavDurumu.Yayinda ? SinavDurumu.Yayinda : SinavDurumu.Taslak,
+        Durum = s.Durum == (int)SinavDurumu.Dagitildi ? SinavDurumu.Dagitildi : SinavDurumu.Taslak,
         Tohum = s.Tohum,
         Kurallar = KurallariOku(s.KurallarJson),
         Aciklama = s.Aciklama,

@@ -70,7 +70,7 @@ public static class SinavDagitici
 
         foreach (SinavYerlesim y in yerlesimler)
         {  if (y.OgrenciNo == 0 || !endeksler.TryGetValue((y.SalonNo,  y.Yer),  out int i))  continue;
-            if (!ogrenciler.TryGetValue(y.OgrenciNo,  out DagitimOgrencisi? ogrenci))  continue;
+            if (!ogrenciler.TryGetValue(y.OgrenciNo,  out DagitimOgrencisi ogrenci))  continue;
 
             // The seat points into the local list, so the same breach collector as seating can be
             // reused.
