@@ -177,7 +177,7 @@ namespace AldaTec.Veri.Algoritma
         /// Ders bu güne zaten yerleşmiş mi ve bloğu alabilecek, henüz boş
         /// <b>başka bir gün</b> var mı — ikisi de doğruysa bu güne ikinci blok konmaz.
         /// </summary>
-        private static bool AyniGuneIkinciBlokMu(OrtakDers c, int blokUzunlugu, int gun, int aktifSaat)
+        internal static bool AyniGuneIkinciBlokMu(OrtakDers c, int blokUzunlugu, int gun, int aktifSaat)
         {
             // A day with nothing placed yet never triggers the same-day rule.
             if (c.GunlukYerlesen[gun] == 0) return false;   // bu gün henüz boşsa engel yok
