@@ -31,9 +31,9 @@ public sealed class Sinav
 /// <summary>Komşu koltuklarda neyin yan yana gelmeyeceği.</summary>
 public sealed class SinavKurallari
 {
-    public KomsulukKurali AyniSinif { get; set; } = new() { Sol = true, Sag = true, On = true, Arka = true };
-    public KomsulukKurali AyniDuzey { get; set; } = new() { Sol = true, Sag = true };
-    public KomsulukKurali AyniDers { get; set; } = new() { Sol = true, Sag = true };
+    public KomsulukKurali AyniSinif { get; set; } = new() { Sol = true, Sag = true };
+    public KomsulukKurali AyniDuzey { get; set; } = new();
+    public KomsulukKurali AyniDers { get; set; } = new();
     public KomsulukKurali AyniKitapcik { get; set; } = new() { Sol = true, Sag = true, On = true, Arka = true };
     /// <summary>Koridorun iki yanındaki koltuklar komşu sayılır mı.</summary>
     public bool KoridorKomsuSayilir { get; set; }
