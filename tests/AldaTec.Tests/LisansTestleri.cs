@@ -2,21 +2,22 @@ using AldaTec.Lisans;
 
 namespace AldaTec.Tests;
 
+internal sealed class SabitDonanim(string id) : IDonanimIdProvider
+{
+    public string DonanimIdGetir() => id;
+}
+
+internal sealed class BellekDepo(string? anahtar) : ILisansDepo
+{
+    public string? Anahtar { get; private set; } = anahtar;
+    public int Okuma { get; private set; }
+    public Task<string?> AnahtarOkuAsync() { Okuma++; return Task.FromResult(Anahtar); }
+    public Task AnahtarKaydetAsync(string a) { Anahtar = a; return Task.CompletedTask; }
+    public Task AnahtariTemizleAsync() { Anahtar = null; return Task.CompletedTask; }
+}
+
 public sealed class LisansTestleri
 {
-    private sealed class SabitDonanim(string id) : IDonanimIdProvider
-    {
-        public string DonanimIdGetir() => id;
-    }
-
-    private sealed class BellekDepo(string? anahtar) : ILisansDepo
-    {
-        public string? Anahtar { get; private set; } = anahtar;
-        public Task<string?> AnahtarOkuAsync() => Task.FromResult(Anahtar);
-        public Task AnahtarKaydetAsync(string a) { Anahtar = a; return Task.CompletedTask; }
-        public Task AnahtariTemizleAsync() { Anahtar = null; return Task.CompletedTask; }
-    }
-
     private static readonly LisansServisi Bu = new(new SabitDonanim("BU-BILGISAYAR"), new BellekDepo(null));
 
     private static async Task<LisansDurum> Durum(string? anahtar) =>

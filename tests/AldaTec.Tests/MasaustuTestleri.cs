@@ -1,0 +1,91 @@
+using AldaTec.Desktop.Servisler;
+using AldaTec.Lisans;
+using AldaTec.Servisler;
+using AldaTec.Veri;
+
+namespace AldaTec.Tests;
+
+[Collection(nameof(OkulDosyasi))]
+public sealed class MasaustuTestleri : IDisposable
+{
+    private readonly string _klasor = Path.Combine(Path.GetTempPath(), "aldatec-masaustu-" + Guid.NewGuid().ToString("N"));
+    private readonly BellekDepo _depo;
+    private readonly ModulYetkileri _yetkiler = new();
+    private readonly ProgramOturumu _program = new();
+    private readonly MasaustuOturum _oturum;
+
+    public MasaustuTestleri() : this(null) { }
+
+    private MasaustuTestleri(string? anahtar)
+    {
+        _depo = new BellekDepo(anahtar);
+        _oturum = new MasaustuOturum(new LisansServisi(new SabitDonanim("BU-BILGISAYAR"), _depo), _yetkiler, _program)
+        {
+            VeriKlasoru = _klasor,
+        };
+    }
+
+    public void Dispose()
+    {
+        SqliteDeposu.BaglantilariSerbestBirak();
+        try { Directory.Delete(_klasor, recursive: true); } catch (DirectoryNotFoundException) { }
+    }
+
+    [Fact]
+    public async Task AnahtarYok_LisansEkraniIster_DenetimBirKezYapilir()
+    {
+        var degisti = 0;
+        _oturum.Degisti += () => degisti++;
+        Assert.Equal(OturumDurumu.Basliyor, _oturum.Durum);
+
+        await Task.WhenAll(_oturum.BaslatAsync(), _oturum.BaslatAsync());
+        await _oturum.BaslatAsync();
+
+        Assert.Equal(OturumDurumu.LisansGerekli, _oturum.Durum);
+        Assert.Equal(LisansDurum.Yok, _oturum.SonSonuc!.Durum);
+        Assert.Equal((1, 1), (_depo.Okuma, degisti));
+        Assert.Equal(AesLisansSifreleyici.KarsilikKoduUret("BU-BILGISAYAR"), _oturum.KarsilikKodu);
+    }
+
+    [Fact]
+    public async Task ReddedilenAnahtar_KaydedilmezVeOkulAcilmaz()
+    {
+        await _oturum.BaslatAsync();
+
+        var sonuc = await _oturum.AnahtarGirAsync("  bozuk-anahtar  ");
+
+        Assert.Equal(LisansDurum.SifreCozulemedi, sonuc.Durum);
+        Assert.Equal(OturumDurumu.LisansGerekli, _oturum.Durum);
+        Assert.Null(_depo.Anahtar);
+        Assert.False(_yetkiler.Yuklendi);
+    }
+
+    [Fact]
+    public void LisansSonrasi_OkulDosyasiAcilir_ProgramOturumuHazirOlur()
+    {
+        var duyuruldu = false;
+        _program.Degisti += () => duyuruldu = true;
+
+        _oturum.OkuluAc(new LisansBilgisi { MusteriId = 41, ModulIdleri = [Modul.EskiDersProgrami] });
+
+        Assert.Equal(OturumDurumu.Hazir, _oturum.Durum);
+        Assert.True(File.Exists(Path.Combine(_klasor, "okul_41.db")));
+        Assert.True(Uygulama.Hazir);
+        Assert.Equal(41, Uygulama.MusteriId);
+        Assert.NotNull(_program.AktifProgram);
+        Assert.True(_yetkiler.Var(Modul.DersDagitim));
+        Assert.True(duyuruldu);
+    }
+
+    [Fact]
+    public void BozukOkulDosyasi_VeriHatasiVerir()
+    {
+        Directory.CreateDirectory(_klasor);
+        File.WriteAllText(Path.Combine(_klasor, "okul_41.db"), "bu bir SQLite dosyası değil, yalnızca düz metin");
+
+        _oturum.OkuluAc(new LisansBilgisi { MusteriId = 41, ModulIdleri = [Modul.DersDagitim] });
+
+        Assert.Equal(OturumDurumu.VeriHatasi, _oturum.Durum);
+        Assert.StartsWith("Okul verisi açılamadı (okul_41.db)", _oturum.SonSonuc!.Mesaj);
+    }
+}
