@@ -12,6 +12,8 @@ builder.Services.AddRazorComponents().AddInteractiveServerComponents();
 
 var app = builder.Build();
 Microsoft.Maui.Controls.Application.Current = new(app.Lifetime);
+// An unknown address shows the program's not-found page instead of a bare 404.
+app.UseStatusCodePagesWithReExecute("/bulunamadi");
 app.UseAntiforgery();
 app.MapStaticAssets();
 app.MapRazorComponents<Belge>()

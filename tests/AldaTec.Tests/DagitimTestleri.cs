@@ -83,6 +83,45 @@ public sealed class DagitimTestleri
     }
 
     [Fact]
+    public void BosluklariAzalt_Madde9KapaliykenAyniSinifaAyniGunIkinciDersKoymaz()
+    {
+        using var dosya = new OkulDosyasi();
+        var okul = new KucukOkul();
+        var geo = okul.Ata(okul.A9, KayitIslemleri.DersEkle("Geometri", "GEO", 2, "1+1"), okul.Mat);
+        var op = VeriDeposu.Aktif.Ayarlar.OtomatOpsiyonlari;
+        op[OtomatAyarlari.AyniSinifFarkliDers] = 1;
+        op[OtomatAyarlari.IkinciDersGevsemesi] = 0;
+        HucreIslemleri.DagitimOncesiHesapla();
+        HucreIslemleri.HucreyiYerlestir(2, 1, okul.Dersler[0].No);
+        HucreIslemleri.HucreyiYerlestir(2, 4, geo.No);
+
+        ProgramDuzenleyici.BosluklariAzalt(0, okul.Mat.No);
+        Assert.Equal(2, ProgramDuzenleyici.BoslukSaati(okul.Mat));
+
+        op[OtomatAyarlari.IkinciDersGevsemesi] = 1;
+        ProgramDuzenleyici.BosluklariAzalt(0, okul.Mat.No);
+        Assert.Equal(0, ProgramDuzenleyici.BoslukSaati(okul.Mat));
+        KucukOkul.TutarliMi();
+    }
+
+    [Fact]
+    public async Task YeniOkulunOtomatAyarlari_IlkDagitimdaKorunur()
+    {
+        using var dosya = new OkulDosyasi();
+        var okul = new KucukOkul();
+        var op = VeriDeposu.Aktif.Ayarlar.OtomatOpsiyonlari;
+        op[OtomatAyarlari.GunlukMaksSaat] = 2;
+        op[OtomatAyarlari.GrupFarkliGun] = 1;
+        op[OtomatAyarlari.GunAraVer] = 1;
+        okul.Mat.OzelOpsiyonAyarla(OtomatAyarlari.Bosluk, true);
+
+        await new DagitimServisi(new ProgramOturumu()).HepsiniDagitAsync();
+
+        Assert.Equal([2, 1, 1], op[OtomatAyarlari.GunlukMaksSaat..(OtomatAyarlari.GunAraVer + 1)]);
+        Assert.True(okul.Mat.OzelOpsiyonVarMi(OtomatAyarlari.Bosluk));
+    }
+
+    [Fact]
     public async Task YerlesimKurtarma_OneriBulurVeUygulayincaDersYerlesir()
     {
         using var dosya = new OkulDosyasi();

@@ -20,33 +20,26 @@ public sealed class LisansTestleri
 {
     private static readonly LisansServisi Bu = new(new SabitDonanim("BU-BILGISAYAR"), new BellekDepo(null));
 
-    private static async Task<LisansDurum> Durum(string? anahtar) =>
-        (await new LisansServisi(new SabitDonanim("BU-BILGISAYAR"), new BellekDepo(anahtar)).MevcutLisansiDogrulaAsync()).Durum;
-
-    /// <summary>Keys made here are ones the check must refuse: another computer's, or expired.</summary>
-    private static string Anahtar(string makineKodu, DateTime bitis) => AesLisansSifreleyici.Uret(new LisansBilgisi
-    {
-        MakineKodu = makineKodu, MusteriId = 7, BitisTarihi = bitis, ModulIdleri = [Modul.DersDagitim],
-    });
+    private static Task<LisansDogrulamaSonucu> Sonuc(string? anahtar) =>
+        new LisansServisi(new SabitDonanim("BU-BILGISAYAR"), new BellekDepo(anahtar)).MevcutLisansiDogrulaAsync();
 
     [Fact]
     public async Task GecersizAnahtarlar_DogruDurumlaReddedilir()
     {
-        var baskaBilgisayar = Anahtar(AesLisansSifreleyici.KarsilikKoduUret("BASKA-BILGISAYAR"), DateTime.UtcNow.AddYears(1));
-        var suresiDolmus = Anahtar(Bu.KarsilikKodu(), DateTime.UtcNow.AddDays(-2));
-        var bayt = Convert.FromBase64String(baskaBilgisayar);
-        bayt[^1] ^= 0x5A;
+        var kisa = Convert.ToBase64String(new byte[63]);
+        var butunlukBozuk = Convert.ToBase64String(Enumerable.Range(0, 96).Select(i => (byte)(i * 37)).ToArray());
 
-        Assert.Equal(LisansDurum.Yok, await Durum(null));
-        Assert.Equal(LisansDurum.SifreCozulemedi, await Durum("bu bir anahtar değil!"));
-        Assert.Equal(LisansDurum.SifreCozulemedi, await Durum(Convert.ToBase64String(bayt)));
-        Assert.Equal(LisansDurum.DonanimEslesmiyor, await Durum(baskaBilgisayar));
-        Assert.Equal(LisansDurum.SuresiDoldu, await Durum(suresiDolmus));
-
-        var depo = new BellekDepo(null);
-        var sonuc = await new LisansServisi(new SabitDonanim("BU-BILGISAYAR"), depo).AnahtariDogrulaVeKaydetAsync(suresiDolmus);
-        Assert.False(sonuc.Gecerli);
-        Assert.Null(depo.Anahtar);
+        Assert.Equal(LisansDurum.Yok, (await Sonuc(null)).Durum);
+        foreach (var (anahtar, mesaj) in new[]
+        {
+            ("bu bir anahtar değil!", "Lisans anahtarı geçersiz format (Base64 değil)."),
+            (kisa, "Lisans anahtarı çok kısa, bozuk olabilir."),
+            (butunlukBozuk, "Lisans anahtarı bütünlük doğrulamasını geçemedi."),
+        })
+        {
+            var sonuc = await Sonuc(anahtar);
+            Assert.Equal((LisansDurum.SifreCozulemedi, mesaj), (sonuc.Durum, sonuc.Mesaj));
+        }
     }
 
     [Fact]

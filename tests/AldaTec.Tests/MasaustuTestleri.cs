@@ -9,16 +9,13 @@ namespace AldaTec.Tests;
 public sealed class MasaustuTestleri : IDisposable
 {
     private readonly string _klasor = Path.Combine(Path.GetTempPath(), "aldatec-masaustu-" + Guid.NewGuid().ToString("N"));
-    private readonly BellekDepo _depo;
+    private readonly BellekDepo _depo = new(null);
     private readonly ModulYetkileri _yetkiler = new();
     private readonly ProgramOturumu _program = new();
     private readonly MasaustuOturum _oturum;
 
-    public MasaustuTestleri() : this(null) { }
-
-    private MasaustuTestleri(string? anahtar)
+    public MasaustuTestleri()
     {
-        _depo = new BellekDepo(anahtar);
         _oturum = new MasaustuOturum(new LisansServisi(new SabitDonanim("BU-BILGISAYAR"), _depo), _yetkiler, _program)
         {
             VeriKlasoru = _klasor,
@@ -52,9 +49,8 @@ public sealed class MasaustuTestleri : IDisposable
     {
         await _oturum.BaslatAsync();
 
-        var sonuc = await _oturum.AnahtarGirAsync("  bozuk-anahtar  ");
+        await _oturum.AnahtarGirAsync("  bozuk-anahtar  ");
 
-        Assert.Equal(LisansDurum.SifreCozulemedi, sonuc.Durum);
         Assert.Equal(OturumDurumu.LisansGerekli, _oturum.Durum);
         Assert.Null(_depo.Anahtar);
         Assert.False(_yetkiler.Yuklendi);

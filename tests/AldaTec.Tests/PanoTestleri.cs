@@ -28,6 +28,9 @@ public sealed class PanoTestleri
 
         PanoIslemleri.KilidiDegistir(ogr, okul.Mat.No, 3, 2);
         Assert.Equal(HucreDurumu.Sabit, MusaitlikHaritasi.SinifDurumu(okul.A9, 3, 2));
+        // A snapshot board shows the locked cell locked and the free cell beside it open.
+        var anlik = AnlikPano.Oku(YerlesimAnligi.Al("kilit"), ogr, okul.Mat.No, 5, 6);
+        Assert.Equal((false, false, true, false), (anlik[3, 2].Hareketli, anlik[3, 2].Kapali, anlik[3, 3].Hareketli, anlik[3, 3].Kapali));
         Assert.False(PanoIslemleri.Temizle(ogr, okul.Mat.No, 3, 2).Basarili);
         Assert.False(PanoIslemleri.KapaliyiDegistir(ogr, okul.Mat.No, 3, 2).Basarili);
         PanoIslemleri.KilidiDegistir(ogr, okul.Mat.No, 3, 2);
@@ -38,6 +41,30 @@ public sealed class PanoTestleri
         Assert.Equal(HucreDurumu.Kapali, MusaitlikHaritasi.OgretmenlerinDurumu(mat9A, 4, 1));
         Assert.Equal("öğretmenin kapalı saati", PanoIslemleri.Yerlestir(4, 1, mat9A.No).Mesaj);
         KucukOkul.TutarliMi();
+    }
+
+    [Fact]
+    public void ReddedilenYerlestirme_SebebiSoyler_DerslikDahil()
+    {
+        using var dosya = new OkulDosyasi();
+        var okul = new KucukOkul();
+        var kimya = okul.Ata(okul.B9, KayitIslemleri.DersEkle("Kimya", "KİM", 2, "1+1"), okul.Edb, okul.Lab);
+        HucreIslemleri.DagitimOncesiHesapla();
+        PanoIslemleri.Yerlestir(2, 1, okul.Dersler[2].No);
+        PanoIslemleri.KapaliyiDegistir(PanoSahibi.Derslik, okul.Lab.No, 3, 1);
+
+        Assert.Equal("derslik dolu", PanoIslemleri.Yerlestir(2, 1, kimya.No).Mesaj);
+        Assert.Equal("derslik kilitli", PanoIslemleri.Yerlestir(3, 1, kimya.No).Mesaj);
+        // The lesson's own hour on day 4 is not taken as the reason for refusing hour 3.
+        PanoIslemleri.Yerlestir(4, 3, okul.Dersler[6].No);
+        PanoIslemleri.Yerlestir(4, 5, okul.Dersler[0].No);
+        Assert.Equal("sınıf başka derste", PanoIslemleri.Tasi(PanoSahibi.Ogretmen, okul.Mat.No, 4, 5, 4, 3).Mesaj);
+
+        Assert.True(PanoIslemleri.Yerlestir(5, 1, kimya.No).Basarili);
+        var rapor = YerlesmeAnalizi.DersRaporu(kimya);
+        Assert.Contains("aynı-gün", rapor);
+        Assert.Contains("dl-kilit", rapor);
+        Assert.Contains("dl-dolu", rapor);
     }
 
     [Fact]

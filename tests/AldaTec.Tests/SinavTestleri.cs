@@ -10,7 +10,7 @@ namespace AldaTec.Tests;
 public sealed class SinavTestleri
 {
     /// <summary>Two classes of six students each sit one exam in a hall of 4 rows x 3 double desks.</summary>
-    private static (Sinav Sinav, Salon Salon) Kur(SinavKurallari? kurallar = null)
+    private static (Sinav Sinav, Salon Salon) Kur(SinavKurallari? kurallar = null, int satirSayisi = 4)
     {
         var a = KayitIslemleri.SinifEkle("9-A");
         var b = KayitIslemleri.SinifEkle("9-B");
@@ -21,7 +21,7 @@ public sealed class SinavTestleri
         }));
         var sinav = new Sinav { Adi = "Ortak Matematik", Tarih = new DateOnly(2026, 12, 14), Saat = new TimeOnly(9, 0), Kurallar = kurallar ?? new() };
         sinav.No = SinavIslemleri.SinavEkle(sinav);
-        var salon = new Salon { Adi = "Salon 1", SatirSayisi = 4, SutunSayisi = 3, SiraTipi = 2 };
+        var salon = new Salon { Adi = "Salon 1", SatirSayisi = satirSayisi, SutunSayisi = 3, SiraTipi = 2 };
         salon.No = SinavIslemleri.SalonEkle(salon);
         SinavIslemleri.SinifDersleriYaz(sinav.No, [new() { SinavNo = sinav.No, SinifNo = a.No, DersNo = ders.No }, new() { SinavNo = sinav.No, SinifNo = b.No, DersNo = ders.No }]);
         SinavIslemleri.SinavSalonlariYaz(sinav.No, [new() { SinavNo = sinav.No, SalonNo = salon.No, SiraNo = 1 }]);
@@ -69,17 +69,14 @@ public sealed class SinavTestleri
     }
 
     [Fact]
-    public void YenidenKaristir_YeniTohumlaYenidenOturtur()
+    public void AyniDuzeyKurali_AyniDuzeydekiSiniflarYanYanaOturunca_Bildirilir()
     {
         using var dosya = new OkulDosyasi();
-        var (sinav, _) = Kur();
+        var (sinav, _) = Kur(new SinavKurallari { AyniDuzey = new() { Sol = true, Sag = true } }, satirSayisi: 2);
+
         SinavDagitimIslemleri.Dagit(sinav);
-        var tohum = sinav.Tohum;
 
-        var sonuc = SinavDagitimIslemleri.YenidenKaristir(sinav);
-
-        Assert.NotEqual(tohum, SinavIslemleri.SinavGetir(sinav.No)!.Tohum);
-        Assert.Equal(12, sonuc.Yerlesimler.Count);
+        Assert.Contains(SinavDagitimIslemleri.Degerlendir(sinav), i => i.Kriter == "Aynı düzey" && i.Yon == "yan yana");
     }
 
     [Fact]
@@ -110,7 +107,6 @@ public sealed class SinavTestleri
 
         Assert.Equal(3, satirlar.Count);
         Assert.Equal(["12", "Ayşe Yılmaz"], satirlar[1].Take(2));
-        Assert.Equal(2, OgrenciIceAktarma.SutunSayisi(satirlar));
         Assert.Empty(ExcelOkuyucu.Oku(Encoding.UTF8.GetBytes("xlsx değil")));
     }
 

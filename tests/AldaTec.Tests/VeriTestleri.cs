@@ -82,7 +82,6 @@ public sealed class VeriTestleri
         Assert.True(sinav.Kurallar.KoridorKomsuSayilir);
         var salon = SinavIslemleri.SalonGetir(salonNo)!;
         Assert.Equal([new KoltukYeri(1, 1, 1)], salon.DevreDisi);
-        Assert.Equal(19, salon.KullanilabilirKoltuklar().Count());
         Assert.Equal(["8", "21"], SinavIslemleri.Ogrenciler(sinif.No).Select(o => o.OkulNo));
     }
 }

@@ -26,21 +26,21 @@ public abstract class GuncellemeBileseni : ComponentBase, IDisposable
         ? Guncelleme.Yuzde >= 0 ? $"Paket iniyor… %{Guncelleme.Yuzde}" : "Paket iniyor…"
         : Guncelleme.Mesaj ?? "";
 
-    protected void Dugme(RenderTreeBuilder b, int sira, string metin, string simge, string sinif, Func<Task> is_)
+    protected RenderFragment Dugme(string metin, string simge, string sinif, Func<Task> is_) => b =>
     {
-        b.OpenElement(sira, "button");
-        b.AddAttribute(sira + 1, "type", "button");
-        b.AddAttribute(sira + 2, "class", sinif);
-        b.AddAttribute(sira + 3, "disabled", Guncelleme.Calisiyor);
-        b.AddAttribute(sira + 4, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, is_));
-        b.OpenComponent<Simge>(sira + 5);
-        b.AddComponentParameter(sira + 6, "Ad", Guncelleme.Calisiyor ? "yukleniyor" : simge);
-        b.AddComponentParameter(sira + 7, "Boyut", 14);
-        b.AddComponentParameter(sira + 8, "Sinif", Guncelleme.Calisiyor ? "animate-spin" : "");
+        b.OpenElement(0, "button");
+        b.AddAttribute(1, "type", "button");
+        b.AddAttribute(2, "class", sinif);
+        b.AddAttribute(3, "disabled", Guncelleme.Calisiyor);
+        b.AddAttribute(4, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, is_));
+        b.OpenComponent<Simge>(5);
+        b.AddComponentParameter(6, "Ad", Guncelleme.Calisiyor ? "yukleniyor" : simge);
+        b.AddComponentParameter(7, "Boyut", 14);
+        b.AddComponentParameter(8, "Sinif", Guncelleme.Calisiyor ? "animate-spin" : "");
         b.CloseComponent();
-        b.AddContent(sira + 9, metin);
+        b.AddContent(9, metin);
         b.CloseElement();
-    }
+    };
 
     public void Dispose() => Guncelleme.Degisti -= Yenile;
 }
@@ -60,7 +60,7 @@ public class GuncellemeSeridi : GuncellemeBileseni
         b.AddContent(4, DurumMetni());
         b.CloseElement();
         if (Guncelleme.UygulanmamisPaketVar && !Guncelleme.Calisiyor)
-            Dugme(b, 10, "İndir ve kur", "indir", "dgm dgm-birincil", KurAsync);
+            b.AddContent(10, Dugme("İndir ve kur", "indir", "dgm dgm-birincil", KurAsync));
         b.CloseElement();
     }
 }
@@ -112,9 +112,9 @@ public class GuncellemeBolumu : GuncellemeBileseni
         {
             b.OpenElement(6, "div");
             b.AddAttribute(7, "class", "flex flex-wrap gap-2");
-            Dugme(b, 10, "Denetle", "ara", "dgm dgm-ikincil", DenetleAsync);
+            b.AddContent(10, Dugme("Denetle", "ara", "dgm dgm-ikincil", DenetleAsync));
             if (Guncelleme.UygulanmamisPaketVar)
-                Dugme(b, 20, "İndir ve kur", "indir", "dgm dgm-birincil", KurAsync);
+                b.AddContent(20, Dugme("İndir ve kur", "indir", "dgm dgm-birincil", KurAsync));
             b.CloseElement();
         }
         b.CloseElement();

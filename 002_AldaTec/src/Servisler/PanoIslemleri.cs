@@ -153,11 +153,12 @@ public static class PanoIslemleri
             return Sonuc.Oldu();
         }
 
-        // Restoring the source is reached both when the target is unsuitable and when the lesson
-        // record is missing, so the board always comes back to its earlier state.
+        // The reason is asked while the source is still empty, so the lesson's own hour is not
+        // taken for it. Restoring the source is reached both when the target is unsuitable and
+        // when the lesson record is missing, so the board always comes back to its earlier state.
+        var sebep = o == null ? default : YerlesmeAnalizi.HucreyiDegerlendir(o, hedefGun, hedefSaat, 1).Sebep;
         HucreIslemleri.HucreyiYerlestir(kaynakGun, kaynakSaat, ders);
         if (o == null) return Sonuc.Olmadi("Ders kaydı bulunamadı.");
-        var sebep = YerlesmeAnalizi.HucreyiDegerlendir(o, hedefGun, hedefSaat, 1).Sebep;
         return Sonuc.Olmadi(YerlesmeAnalizi.SebepMetni(sebep));
     }
 

@@ -35,7 +35,7 @@ public sealed class Ayarlar
     public string[] SaatBaslangicalari { get; set; } = Bos(19);
     public string[] SaatBitisleri { get; set; } = Bos(19);
     /// <summary>Madde numarası indeksli (bkz. OtomatAyarlari); 19. yuva dosyanın düzen sürümüdür.</summary>
-    public int[] OtomatOpsiyonlari { get; set; } = new int[21];
+    public int[] OtomatOpsiyonlari { get; set; } = Algoritma.OtomatAyarlari.YeniOkulDizisi();
     public int[,] NobetGorevTablosu { get; set; } = new int[3, 421];
     public NobetAyarlari Nobet { get; set; } = new();
     public DersSaatAyarlari DersSaati { get; set; } = new();

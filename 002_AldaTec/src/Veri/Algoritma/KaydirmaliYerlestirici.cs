@@ -77,7 +77,7 @@ internal sealed class KaydirmaliYerlestirici
         var c = VeriDeposu.Aktif.OrtakDersIle(ortakDersNo);
         if (c is null || uzunluk <= 0 || gun < 1 || gun > _gunSayisi) return false;
         if (BitmeliMi()) return false;
-        if (Uygun(c, uzunluk, gun, saat, gevsek: true))
+        if (Uygun(c, uzunluk, gun, saat, IkinciDersGevsetilebilir(c, uzunluk)))
         {
             _gunluk.Yerlestir(c.No, uzunluk, gun, saat);
             return true;

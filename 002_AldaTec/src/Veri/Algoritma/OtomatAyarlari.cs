@@ -118,6 +118,19 @@ public static class OtomatAyarlari
         dizi[DuzenSurumuSlotu] = GuncelDuzen;
     }
 
+    /// <summary>
+    /// Yeni bir okulun dizisi güncel düzendedir: sürüm damgalı ve düzen adımlarının açtığı
+    /// maddeler (9 ve bina kuralı) açık.
+    /// </summary>
+    internal static int[] YeniOkulDizisi()
+    {
+        var dizi = new int[21];
+        dizi[IkinciDersGevsemesi] = 1;
+        dizi[BinalarArasiGecis] = 1;
+        dizi[DuzenSurumuSlotu] = GuncelDuzen;
+        return dizi;
+    }
+
     // Bir öğretmenin kendi kartındaki değerler genel otomatların önüne geçer.
     public static int Genel(int madde)
     {

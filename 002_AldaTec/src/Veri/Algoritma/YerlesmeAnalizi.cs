@@ -133,6 +133,13 @@ namespace AldaTec.Veri.Algoritma
                     if (snf != null && !snf.HareketliMatrisi[gun, h] && snf.OrtakDersNoMatrisi[gun, h] == 0)
                         return new HucreSonucu(Sebep.SinifKilitli, 0);
                 }
+
+                for (int k = 1; k <= c.DerslikSayisi; k++)
+                {
+                    Derslik dl = VeriDeposu.Aktif.DerslikIle(c.DerslikNolari[k]);
+                    if (dl != null && !dl.HareketliMatrisi[gun, h] && dl.OrtakDersNoMatrisi[gun, h] == 0)
+                        return new HucreSonucu(Sebep.DerslikKilitli, 0);
+                }
             }
 
             // 2) Dinamik çakışma
@@ -154,6 +161,13 @@ namespace AldaTec.Veri.Algoritma
                     Sinif snf = VeriDeposu.Aktif.SinifIle(c.SinifNolari[k]);
                     if (snf != null && snf.OrtakDersNoMatrisi[gun, h] != 0)
                         return new HucreSonucu(Sebep.SinifDolu, snf.OrtakDersNoMatrisi[gun, h]);
+                }
+
+                for (int k = 1; k <= c.DerslikSayisi; k++)
+                {
+                    Derslik dl = VeriDeposu.Aktif.DerslikIle(c.DerslikNolari[k]);
+                    if (dl != null && dl.OrtakDersNoMatrisi[gun, h] != 0)
+                        return new HucreSonucu(Sebep.DerslikDolu, dl.OrtakDersNoMatrisi[gun, h]);
                 }
             }
 
@@ -382,6 +396,7 @@ namespace AldaTec.Veri.Algoritma
                 case Sebep.SinifGunlukMaks: return "sn-maks";
                 case Sebep.OgretmenGunlukMaks: return "ög-maks";
                 case Sebep.BlokSigmiyor: return "blok";
+                case Sebep.AyniGunIkinciBlok: return "aynı-gün";
                 default: return "?";
             }
         }
