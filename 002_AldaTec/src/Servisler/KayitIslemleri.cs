@@ -76,7 +76,7 @@ public static class KayitIslemleri
             No = no,
             KayitNo = D.SinifSayisi + 1,
             Adi = adi.Trim(),
-            Duzey = Veri.OrtakSinav.SinifDuzeyi.Tahmin(adi.Trim()),
+            Duzey = Veri.OrtakSinav.SinifDuzeyi.Tahmin(adi),
         };
         EntityYardimcisi.HareketliMatrisiniBaslat(s.HareketliMatrisi);
         return D.TumSiniflar[no] = s;
