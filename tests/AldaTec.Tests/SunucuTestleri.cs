@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using AldaTec.Desktop.Components;
@@ -65,7 +66,8 @@ public sealed class SunucuTestleri : IAsyncLifetime
         var yuzdeler = new List<int>();
         servis.Degisti += () => { asamalar.Add(servis.Asama); yuzdeler.Add(servis.Yuzde); };
 
-        await servis.IndirVeUygulaAsync();
+        // Progress<T> geri çağrıları programda UI iş parçacığında, sırayla çalışır; test de öyle çalıştırır.
+        await Task.Run(() => SiraliBaglam.Calistir(() => servis.IndirVeUygulaAsync()));
 
         Assert.Contains(GuncellemeAsama.Indiriliyor, asamalar);
         Assert.Contains(yuzdeler, y => y is > 0 and < 100);
@@ -80,6 +82,28 @@ public sealed class SunucuTestleri : IAsyncLifetime
         Assert.False(await bozuk.IndirVeUygulaAsync());
         Assert.Equal(GuncellemeAsama.Hata, bozuk.Asama);
         Assert.Equal("İnen paket bozuk (özet tutmuyor). Bağlantınızı kontrol edip tekrar deneyin.", bozuk.Mesaj);
+    }
+
+    /// <summary>Gönderilen geri çağrıları tek iş parçacığında, geldikleri sırayla çalıştırır (UI iş parçacığı gibi).</summary>
+    private sealed class SiraliBaglam : SynchronizationContext
+    {
+        private readonly BlockingCollection<(SendOrPostCallback Cagri, object? Durum)> _kuyruk = [];
+
+        public override void Post(SendOrPostCallback d, object? state) => _kuyruk.Add((d, state));
+
+        public static T Calistir<T>(Func<Task<T>> islem)
+        {
+            var baglam = new SiraliBaglam();
+            SetSynchronizationContext(baglam);
+            try
+            {
+                var gorev = islem();
+                gorev.ContinueWith(_ => baglam._kuyruk.CompleteAdding(), TaskScheduler.Default);
+                foreach (var (cagri, durum) in baglam._kuyruk.GetConsumingEnumerable()) cagri(durum);
+                return gorev.GetAwaiter().GetResult();
+            }
+            finally { SetSynchronizationContext(null); }
+        }
     }
 
     [Fact]
