@@ -21,6 +21,11 @@ public sealed class PanoTestleri
         Assert.Equal(HucreDurumu.Dolu, MusaitlikHaritasi.OgretmenDurumu(okul.Mat, 2, 1));
         var cakisma = PanoIslemleri.Yerlestir(2, 1, mat9B.No);
         Assert.Equal((false, "öğretmen başka derste"), (cakisma.Basarili, cakisma.Mesaj));
+        // The lesson is not handed to a teacher who is busy at its hour.
+        var fiz10A = okul.Dersler[3];
+        PanoIslemleri.Yerlestir(2, 1, fiz10A.No);
+        Assert.False(PanoIslemleri.OgretmenDegistir(mat9A.No, okul.Mat.No, okul.Fiz.No).Basarili);
+        Assert.Equal((fiz10A.No, 1), (okul.Fiz.OrtakDersNoMatrisi[2, 1], (int)okul.Fiz.GunlukYerlesen[2]));
 
         Assert.True(PanoIslemleri.Tasi(ogr, okul.Mat.No, 2, 1, 3, 2).Basarili);
         Assert.Equal(mat9A.No, okul.A9.OrtakDersNoMatrisi[3, 2]);
@@ -82,6 +87,12 @@ public sealed class PanoTestleri
         var pano = PanoIslemleri.Oku(PanoSahibi.Derslik, okul.Lab.No, 5, 6);
         Assert.Equal((true, 3), (pano[4, 4].BlokBaslangici, pano[4, 4].BlokUzunlugu));
         Assert.Equal(0, pano[2, 1].OrtakDersNo);
+
+        // A failed move onto the lesson's own separate hour keeps that hour.
+        var mat = okul.Dersler[0];
+        foreach (var (g, s) in new[] { (1, 1), (1, 2), (2, 3) }) PanoIslemleri.Yerlestir(g, s, mat.No);
+        Assert.False(PanoIslemleri.BlokTasi(PanoSahibi.Sinif, okul.A9.No, 1, 1, 2, 2, 2, 6).Basarili);
+        Assert.Equal((mat.No, mat.No, mat.No, 0), (okul.A9.OrtakDersNoMatrisi[1, 1], okul.A9.OrtakDersNoMatrisi[1, 2], okul.A9.OrtakDersNoMatrisi[2, 3], okul.A9.OrtakDersNoMatrisi[2, 2]));
         KucukOkul.TutarliMi();
     }
 }

@@ -32,6 +32,15 @@ public sealed class VeriTestleri
         Assert.Equal(ogretmen.No, yuklenen.OgretmenNolari[1]);
         Assert.Equal(od.No, OrtakDersIslemleri.SinifDersOrtakNo(sinif.No, ders.No));
         Assert.True(d.SinifIle(sinif.No)!.HareketliMatrisi[5, 8]);
+
+        // A second programme in the same file keeps its records when the first is saved.
+        var depo = new SqliteDeposu(Uygulama.VeritabaniYolu);
+        d.TumProgramlar[2] = new OkulProgrami { No = 2, KayitNo = 2, Adi = "İKİNCİ PROGRAM" };
+        depo.Kaydet(2, d);
+        Uygulama.Kaydet();
+        var ikinci = new VeriDeposu();
+        depo.Yukle(2, ikinci);
+        Assert.Equal("9-A", Assert.Single(ikinci.SinifListesi).Adi);
     }
 
     [Fact]

@@ -220,9 +220,9 @@ public sealed class DagitimServisi
         if (d.YerlesenBlokSaati > 0)
         {
             degisti |= GunlugeEkle(Satir(GunlukTuru.Yerlesti, c, $"{d.YerlesenBlokSaati} saatlik blok yerleşti", d.YerlesenBlokSaati));
-            // A block that completes the lesson's weekly hours drops tracking, so AcikDersiKapat
-            // will not later log it as unplaced.
-            if (c.YerlesmisSaat >= c.HaftalikDersSaati) _gunluktekiDersNo = 0; // tam bitti, açık yok
+            // A block that completes the tracked lesson's weekly hours drops tracking, so
+            // AcikDersiKapat will not later log it as unplaced; another lesson stays tracked.
+            if (c.No == _gunluktekiDersNo && c.YerlesmisSaat >= c.HaftalikDersSaati) _gunluktekiDersNo = 0; // tam bitti, açık yok
             return degisti;
         }
 

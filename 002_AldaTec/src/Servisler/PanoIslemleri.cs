@@ -209,24 +209,28 @@ public static class PanoIslemleri
         if (o != null)
         {
             var basarili = true;
-            // Placement stops at the first unsuitable hour. Hours already written stay on the
-            // board until the rollback loop below removes them.
+            var yazilan = 0;
+            // Placement stops at the first unsuitable hour. The yazilan hours already written stay
+            // on the board until the rollback loop below removes them.
             for (var k = 0; k < uzunluk && basarili; k++)
             {
                 if (HucreIslemleri.HucreUygunMu(hedefGun, hedefSaat + k, o))
+                {
                     HucreIslemleri.HucreyiYerlestir(hedefGun, hedefSaat + k, ders);
+                    yazilan++;
+                }
                 else
                     basarili = false;
             }
             if (basarili) return Sonuc.Oldu();
 
             // Hedefe yarım yazılmış olanları geri al
-            for (var k = 0; k < uzunluk; k++)
+            for (var k = 0; k < yazilan; k++)
             {
-                // Only target cells that now hold this lesson are cleared, so lessons that were
-                // there before are left alone. Where the target overlaps the source, those
-                // overlapping cells are cleared as well and then refilled by the source restore
-                // below.
+                // Only the target cells written above are cleared, so lessons that were there
+                // before, this lesson's own separate hours included, are left alone. Where the
+                // target overlaps the source, those overlapping cells are cleared as well and then
+                // refilled by the source restore below.
                 if (HucredekiDersNo(sahip, sahipNo, hedefGun, hedefSaat + k) == ders)
                     HucreIslemleri.HucreyiTemizle(hedefGun, hedefSaat + k, ders);
             }
@@ -303,7 +307,7 @@ public static class PanoIslemleri
 
     /// <summary>
     /// Bir dersin saatlerini mevcut öğretmenden seçilen öğretmene aktarır.
-    /// Sabitlenmiş saat varsa aktarım yapılmaz.
+    /// Sabitlenmiş saat varsa ya da seçilen öğretmen o saatlerde doluysa aktarım yapılmaz.
     /// </summary>
     public static Sonuc OgretmenDegistir(int ortakDersNo, int eskiOgretmenNo, int yeniOgretmenNo)
     {
@@ -328,6 +332,10 @@ public static class PanoIslemleri
                 if (eski.OrtakDersNoMatrisi[g, s] == ortakDersNo)
                 {
                     varMi = true;
+                    // A teacher already holding the hour, for another lesson or this one, would
+                    // have it overwritten and counted twice.
+                    if (yeni.OrtakDersNoMatrisi[g, s] != 0)
+                        return Sonuc.Olmadi("Seçilen öğretmen bu dersin bazı saatlerinde dolu.");
                     if (!eski.HareketliMatrisi[g, s])
                     {
                         kilitliVar = true;

@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace AldaTec.Veri;
 
 /// <summary>
@@ -97,7 +99,7 @@ public static class OkulVeritabaniKurucu
             KurumKodu = kurumKodu ?? "",
             OlusturmaTarihi = DateTime.Now,
         };
-        veri.Ayarlar.OkulAdi2 = (okulAdi ?? "").ToUpperInvariant();
+        veri.Ayarlar.OkulAdi2 = (okulAdi ?? "").ToUpper(CultureInfo.GetCultureInfo("tr-TR"));
         veri.Ayarlar.OkulAdi3 = DonemMetni() + " HAFTALIK DERS PROGRAMI";
 
         depo.Kaydet(1, veri);
@@ -109,7 +111,7 @@ public static class OkulVeritabaniKurucu
     private static string ProgramAdi(string? okulAdi)
     {
         var baz = (okulAdi ?? "").Trim();
-        return string.IsNullOrEmpty(baz) ? "HAFTALIK DERS PROGRAMI" : baz.ToUpperInvariant() + " HAFTALIK DERS PROGRAMI";
+        return string.IsNullOrEmpty(baz) ? "HAFTALIK DERS PROGRAMI" : baz.ToUpper(CultureInfo.GetCultureInfo("tr-TR")) + " HAFTALIK DERS PROGRAMI";
     }
 
     private static string DonemMetni()

@@ -259,11 +259,10 @@ CREATE TABLE IF NOT EXISTS Nobetler (
 /*
     Onaylanmış nöbet dönemleri — ""2026 Eylül"" çizelgesinin dondurulmuş hâli.
 
-    Gunluk gibi BİLEREK dış anahtarsızdır: Kaydet() her çağrıldığında
-    'DELETE FROM Programlar' yapıp satırları yeniden yazıyor, ON DELETE
-    CASCADE konsaydı onaylanmış dönemler ilk kayıtta silinirdi. Diğer
-    tablolar hemen ardından yeniden dolduruldukları için bunu fark
-    etmiyor; dönemler ise geçmişi tutuyor, kaybı telafi edilemezdi.
+    Gunluk gibi BİLEREK dış anahtarsızdır: Kaydet() listede olmayan
+    programları 'DELETE FROM Programlar' ile siliyor, ON DELETE CASCADE
+    konsaydı onaylanmış dönemler de programla birlikte silinirdi.
+    Dönemler geçmişi tutuyor, kaybı telafi edilemezdi.
 
     CizelgeJson: o dönemin haftalık çizelgesi (gün, yer, öğretmen).
     Yer ve öğretmen ADLARI da içinde durur — kayıt sonradan silinse bile
@@ -286,11 +285,10 @@ CREATE INDEX IF NOT EXISTS idx_NobetDonemleri_Program
 /*
     Değişiklik günlüğü — panoda ne zaman ne değişti.
 
-    Program tablolarının aksine BİLEREK dış anahtarsızdır. Kaydet() her
-    çağrıldığında 'DELETE FROM Programlar' yapıp satırları yeniden yazıyor;
-    ON DELETE CASCADE konsaydı günlük her kayıtta silinirdi. Diğer tablolar
-    zaten hemen ardından yeniden dolduruldukları için bunu fark etmiyor,
-    günlük ise geçmişi tutuyor — kaybı telafi edilemezdi.
+    Program tablolarının aksine BİLEREK dış anahtarsızdır. Kaydet() listede
+    olmayan programları 'DELETE FROM Programlar' ile siliyor; ON DELETE
+    CASCADE konsaydı günlük de programla birlikte silinirdi. Günlük
+    geçmişi tutuyor — kaybı telafi edilemezdi.
 
     OncekiJson: değişiklikten HEMEN ÖNCEKİ tam yerleşim fotoğrafı
     (YerlesimAnligi). ""O saatteki programa dön"" bunu geri yükler; hiçbir
@@ -317,12 +315,11 @@ CREATE INDEX IF NOT EXISTS idx_Gunluk_Program         ON Gunluk(ProgramNo, No DE
 
     Bu bölümdeki tabloların hiçbirinde Programlar'a dış anahtar YOKTUR
     ve bu bilinçlidir — Gunluk ve NobetDonemleri ile aynı gerekçe:
-    SqliteDeposu.Kaydet() her çağrıldığında 'DELETE FROM Programlar'
-    yapıp satırları yeniden yazıyor. ON DELETE CASCADE konsaydı okulun
-    bütün öğrencileri, salon düzenleri ve geçmiş sınavları ilk ""Sakla""
-    anında silinirdi. Ders programı tabloları bunu fark etmiyor, çünkü
-    hemen ardından bellekten yeniden dolduruluyorlar; sınav verisi ise
-    bellekte tutulmuyor, doğrudan bu tablolarda yaşıyor.
+    SqliteDeposu.Kaydet() listede olmayan programları 'DELETE FROM
+    Programlar' ile siliyor. ON DELETE CASCADE konsaydı okulun bütün
+    öğrencileri, salon düzenleri ve geçmiş sınavları programla birlikte
+    silinirdi; sınav verisi bellekte tutulmuyor, doğrudan bu tablolarda
+    yaşıyor.
 
     Aynı sebeple sınav verisi VeriDeposu.Aktif'e de yüklenmez: 1500
     öğrenciyi her ekran açılışında belleğe okumanın anlamı yok ve

@@ -273,11 +273,10 @@ public sealed class SqliteDeposu : IDisposable
         /*
             Onaylanmış nöbet dönemleri — "2026 Eylül" çizelgesinin dondurulmuş hâli.
 
-            Gunluk gibi BİLEREK dış anahtarsızdır: Kaydet() her çağrıldığında
-            'DELETE FROM Programlar' yapıp satırları yeniden yazıyor, ON DELETE
-            CASCADE konsaydı onaylanmış dönemler ilk kayıtta silinirdi. Diğer
-            tablolar hemen ardından yeniden dolduruldukları için bunu fark
-            etmiyor; dönemler ise geçmişi tutuyor, kaybı telafi edilemezdi.
+            Gunluk gibi BİLEREK dış anahtarsızdır: Kaydet() listede olmayan
+            programları 'DELETE FROM Programlar' ile siliyor, ON DELETE CASCADE
+            konsaydı onaylanmış dönemler de programla birlikte silinirdi.
+            Dönemler geçmişi tutuyor, kaybı telafi edilemezdi.
 
             CizelgeJson: o dönemin haftalık çizelgesi (gün, yer, öğretmen).
             Yer ve öğretmen ADLARI da içinde durur — kayıt sonradan silinse bile
@@ -300,11 +299,10 @@ public sealed class SqliteDeposu : IDisposable
         /*
             Değişiklik günlüğü — panoda ne zaman ne değişti.
 
-            Program tablolarının aksine BİLEREK dış anahtarsızdır. Kaydet() her
-            çağrıldığında 'DELETE FROM Programlar' yapıp satırları yeniden yazıyor;
-            ON DELETE CASCADE konsaydı günlük her kayıtta silinirdi. Diğer tablolar
-            zaten hemen ardından yeniden dolduruldukları için bunu fark etmiyor,
-            günlük ise geçmişi tutuyor — kaybı telafi edilemezdi.
+            Program tablolarının aksine BİLEREK dış anahtarsızdır. Kaydet() listede
+            olmayan programları 'DELETE FROM Programlar' ile siliyor; ON DELETE
+            CASCADE konsaydı günlük de programla birlikte silinirdi. Günlük
+            geçmişi tutuyor — kaybı telafi edilemezdi.
 
             OncekiJson: değişiklikten HEMEN ÖNCEKİ tam yerleşim fotoğrafı
             (YerlesimAnligi). "O saatteki programa dön" bunu geri yükler; hiçbir
@@ -331,12 +329,11 @@ public sealed class SqliteDeposu : IDisposable
 
             Bu bölümdeki tabloların hiçbirinde Programlar'a dış anahtar YOKTUR
             ve bu bilinçlidir — Gunluk ve NobetDonemleri ile aynı gerekçe:
-            SqliteDeposu.Kaydet() her çağrıldığında 'DELETE FROM Programlar'
-            yapıp satırları yeniden yazıyor. ON DELETE CASCADE konsaydı okulun
-            bütün öğrencileri, salon düzenleri ve geçmiş sınavları ilk "Sakla"
-            anında silinirdi. Ders programı tabloları bunu fark etmiyor, çünkü
-            hemen ardından bellekten yeniden dolduruluyorlar; sınav verisi ise
-            bellekte tutulmuyor, doğrudan bu tablolarda yaşıyor.
+            SqliteDeposu.Kaydet() listede olmayan programları 'DELETE FROM
+            Programlar' ile siliyor. ON DELETE CASCADE konsaydı okulun bütün
+            öğrencileri, salon düzenleri ve geçmiş sınavları programla birlikte
+            silinirdi; sınav verisi bellekte tutulmuyor, doğrudan bu tablolarda
+            yaşıyor.
 
             Aynı sebeple sınav verisi VeriDeposu.Aktif'e de yüklenmez: 1500
             öğrenciyi her ekran açılışında belleğe okumanın anlamı yok ve
@@ -606,6 +603,11 @@ public sealed class SqliteDeposu : IDisposable
                                 KurumKodu, Bilgi1, Bilgi2, Bilgi3, Bilgi4)
         VALUES (@No, @KayitNo, @Adi, @AktifMi, @Id, @Sifre, @OlusturmaTarihi,
                 @KurumKodu, @Bilgi1, @Bilgi2, @Bilgi3, @Bilgi4)
+        ON CONFLICT (No) DO UPDATE SET
+            KayitNo = excluded.KayitNo, Adi = excluded.Adi, AktifMi = excluded.AktifMi,
+            Id = excluded.Id, Sifre = excluded.Sifre, OlusturmaTarihi = excluded.OlusturmaTarihi,
+            KurumKodu = excluded.KurumKodu, Bilgi1 = excluded.Bilgi1, Bilgi2 = excluded.Bilgi2,
+            Bilgi3 = excluded.Bilgi3, Bilgi4 = excluded.Bilgi4
         """;
 
     /// <summary>
@@ -725,9 +727,9 @@ public sealed class SqliteDeposu : IDisposable
         using SqliteConnection baglanti = Ac();
         var parametre = new { p = programNo };
 
-        // Every programme is read, not just programNo, because Kaydet rewrites Programlar from
-        // depo.ProgramListesi after deleting all its rows. If depo held only one programme, the
-        // others would disappear on the next save.
+        // Every programme is read, not just programNo, because Kaydet removes the Programlar rows
+        // missing from depo.ProgramListesi. If depo held only one programme, the others would
+        // disappear on the next save.
         foreach (ProgramSatiri satir in baglanti.Query<ProgramSatiri>(
                      "SELECT * FROM Programlar ORDER BY KayitNo"))
         {
@@ -886,18 +888,20 @@ public sealed class SqliteDeposu : IDisposable
 
     private static void ProgramlariKaydet(IDbConnection baglanti, IDbTransaction islem, VeriDeposu depo)
     {
-        // Every programme row is removed and then rewritten from depo.ProgramListesi, so after a
-        // save Programlar holds exactly that list. With foreign keys on, the tables declared with
-        // ON DELETE CASCADE to Programlar lose their rows here as well; the non-FK tables keep
-        // theirs.
-        baglanti.Execute("DELETE FROM Programlar", null, islem);
+        // Programme rows missing from depo.ProgramListesi are removed and the others are updated
+        // in place, so after a save Programlar holds exactly that list. With foreign keys on, the
+        // tables declared with ON DELETE CASCADE to Programlar lose the removed programmes' rows
+        // as well, while the programmes kept, other than the one being saved, keep theirs; the
+        // non-FK tables keep theirs.
+        baglanti.Execute("DELETE FROM Programlar WHERE No NOT IN @nolar",
+            new { nolar = depo.ProgramListesi.Select(p => p.No).ToList() }, islem);
         List<ProgramSatiri> satirlar = depo.ProgramListesi
             .Select<OkulProgrami, ProgramSatiri>(SatirEsleyici.Cevir)
             .ToList();
         if (satirlar.Count == 0)
             return;
-        // Programlar.No is the primary key, so two programmes with the same No in
-        // depo.ProgramListesi make this insert throw and roll back the save.
+        // Programlar.No is the primary key, so of two programmes with the same No in
+        // depo.ProgramListesi the later one is the row kept.
         baglanti.Execute(ProgramEkleSql, satirlar, islem);
     }
 

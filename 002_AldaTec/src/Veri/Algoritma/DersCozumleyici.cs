@@ -400,7 +400,7 @@ public static class DersCozumleyici
             (saat < aktifSaat && t.OrtakDersNoMatrisi[gun, saat + 1] != 0))
             return (0, "Öğretmen o gün zaten okulda ve saat dersine bitişik — boşluk açılmaz.");
 
-        int bosluk = saat < ilk ? ilk - saat : saat > son ? saat - son : 1;
+        int bosluk = saat < ilk ? ilk - saat - 1 : saat > son ? saat - son - 1 : 1;
         return (10 + bosluk, $"Öğretmen o gün okulda ({YerlesimKurtarma.GunAdi(gun)} {ilk}–{son}. saat) " +
             $"ama bu saat dersine bitişik değil; {bosluk} saat boşluk açılır.");
     }

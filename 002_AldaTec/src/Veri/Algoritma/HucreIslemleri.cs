@@ -472,9 +472,8 @@ public static class HucreIslemleri
         // Kilidin başlangıcı ve kapsadığı saat sayısı (blok bilgisi).
         var baslangic = c.BlokBaslangicSaatMatrisi[gun, saat];
         var uzunluk = c.BlokUzunlukMatrisi[gun, saat];
-        // A cell with no block information is treated as a one-hour block that starts at the
-        // stored start hour.
-        if (uzunluk == 0) uzunluk = 1;
+        // A cell with no block information is treated as a one-hour block at the given hour.
+        if (uzunluk == 0) (baslangic, uzunluk) = (saat, 1);
 
         for (var i = 0; i < uzunluk; i++)
         {
