@@ -1,7 +1,10 @@
+using System.Reflection;
 using AldaTec.Desktop.Servisler;
 using AldaTec.Lisans;
 using AldaTec.Servisler;
 using AldaTec.Veri;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Storage;
 
 namespace AldaTec.Tests;
 
@@ -71,6 +74,33 @@ public sealed class MasaustuTestleri : IDisposable
         Assert.NotNull(_program.AktifProgram);
         Assert.True(_yetkiler.Var(Modul.DersDagitim));
         Assert.True(duyuruldu);
+    }
+
+    [Fact]
+    public void SayfaYokkenGelenHatadanSonra_SonrakiHataPencereAcar()
+    {
+        FileSystem.Current.Ayarla(Path.Combine(_klasor, "uygulama"), Path.Combine(_klasor, "onbellek"));
+        var hatalar = new HataYakalayici();
+        var pencereAcildi = typeof(HataYakalayici).GetField("_pencereAcildi", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        var (eskiUygulama, eskiCikti, cikti) = (Application.Current, Console.Error, new StringWriter());
+        Console.SetError(TextWriter.Synchronized(cikti));
+        try
+        {
+            Application.Current = null;
+            hatalar.Bildir("Başlangıç", new InvalidOperationException("sayfa yokken"));
+            // The window call runs on another thread and finds no page.
+            Assert.True(SpinWait.SpinUntil(() => !(bool)pencereAcildi.GetValue(hatalar)!, TimeSpan.FromSeconds(10)));
+
+            Application.Current = new Application(null!);
+            hatalar.Bildir("Sayfa", new InvalidOperationException("sayfa varken"));
+            Assert.True(SpinWait.SpinUntil(() => cikti.ToString().Contains("sayfa varken"), TimeSpan.FromSeconds(10)));
+            Assert.Contains("sayfa yokken", File.ReadAllText(hatalar.DosyaYolu));
+        }
+        finally
+        {
+            Console.SetError(eskiCikti);
+            Application.Current = eskiUygulama;
+        }
     }
 
     [Fact]

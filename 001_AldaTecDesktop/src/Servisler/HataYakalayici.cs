@@ -29,7 +29,7 @@ namespace AldaTec.Desktop.Servisler
                 metin = Metne(kaynak, istisna, mesaj);
                 lock (_kilit) File.AppendAllText(DosyaYolu, metin, Encoding.UTF8);
             }
-            catch (Exception) { return; } // günlük yazılamazsa uygulama yine çalışsın
+            catch (Exception) { } // günlük yazılamazsa uygulama yine çalışsın, pencere yine açılsın
 
             bool pencere;
             lock (_kilit) { pencere = !_pencereAcildi; _pencereAcildi = true; }
@@ -60,7 +60,9 @@ namespace AldaTec.Desktop.Servisler
                 try
                 {
                     Page? sayfa = Application.Current?.Windows.FirstOrDefault()?.Page;
-                    if (sayfa is null) return;
+                    // Before any page exists (an error at startup) the window is left to the next
+                    // error.
+                    if (sayfa is null) { lock (_kilit) _pencereAcildi = false; return; }
 
                     bool panoya = await sayfa.DisplayAlertAsync(
                         "Program bir hatayla karşılaştı",
