@@ -14,7 +14,7 @@ public sealed class DagitimServisi
         ("Tam hız", 0), ("Yavaş", 120), ("Çok yavaş", 400), ("Adım adım", 900)
     ];
 
-    private ProgramOturumu kf;
+    private ProgramOturumu _oturum;
     private CancellationTokenSource? _iptalKaynagi;
     private Algoritma.OtoDagitim? _motor;
     private int _adimGecikmesiMs;
@@ -28,7 +28,7 @@ public sealed class DagitimServisi
 
     public DagitimServisi(ProgramOturumu oturum)
     {
-        kf = oturum;
+        _oturum = oturum;
     }
 
     public event Action? Degisti;
@@ -154,7 +154,7 @@ public sealed class DagitimServisi
         _motor = motor;
         try
         {
-            var sonuc = await kf.UzunIsAsync(iptal => is_(motor, iptal), _iptalKaynagi.Token, true, "Otomatik dağıtım");
+            var sonuc = await _oturum.UzunIsAsync(iptal => is_(motor, iptal), _iptalKaynagi.Token, true, "Otomatik dağıtım");
             Sonuc = sonuc;
             return sonuc;
         }

@@ -44,7 +44,7 @@ public static class MusaitlikHaritasi
     {
         // A lesson with no classes counts as Dolu, so it can never be placed from this side.
         if (c.SinifSayisi == 0) return HucreDurumu.Dolu;
-        var egg = HucreDurumu.Bos;
+        var sonuc = HucreDurumu.Bos;
         // Class lists are 1-based; index 0 of SinifNolari is never read.
         for (int i = 1; i <= c.SinifSayisi; i++)
         {
@@ -54,24 +54,24 @@ public static class MusaitlikHaritasi
             var d = SinifDurumu(s, gun, saat);
             // The comparison relies on the enum order: a larger HucreDurumu value is more
             // restrictive, so the worst class decides the cell.
-            if (d > egg) egg = d;
+            if (d > sonuc) sonuc = d;
         }
-        return egg;
+        return sonuc;
     }
 
     public static HucreDurumu OgretmenlerinDurumu(OrtakDers c, int gun, int saat)
     {
         // A lesson with no teachers counts as Dolu, the same rule as for classes.
         if (c.OgretmenSayisi == 0) return HucreDurumu.Dolu;
-        var egg = HucreDurumu.Bos;
+        var sonuc = HucreDurumu.Bos;
         for (int i = 1; i <= c.OgretmenSayisi; i++)
         {
             var t = D.OgretmenIle(c.OgretmenNolari[i]);
             if (t == null) continue;
             var d = OgretmenDurumu(t, gun, saat);
-            if (d > egg) egg = d;
+            if (d > sonuc) sonuc = d;
         }
-        return egg;
+        return sonuc;
     }
 
     /// <summary>Bu ders için listelenmiş DERSLİKLERİN durumu.
@@ -83,16 +83,16 @@ public static class MusaitlikHaritasi
         if (c.DerslikSayisi == 0) return HucreDurumu.Bos;
         // AlanDisi acts as a sentinel above every real state, so the smallest state found means at
         // least one room is usable.
-        var egg = HucreDurumu.AlanDisi;
+        var sonuc = HucreDurumu.AlanDisi;
         for (int i = 1; i <= c.DerslikSayisi; i++)
         {
             var r = D.DerslikIle(c.DerslikNolari[i]);
             if (r == null) continue;
             var d = DerslikDurumu(r, gun, saat);
-            if (d < egg) egg = d;
+            if (d < sonuc) sonuc = d;
         }
         // If every listed room failed to resolve, the sentinel survives and is reported as Bos.
-        return egg == HucreDurumu.AlanDisi ? HucreDurumu.Bos : egg;
+        return sonuc == HucreDurumu.AlanDisi ? HucreDurumu.Bos : sonuc;
     }
 
     /// <summary>bu saat için karşı tarafın uygunluğu (sınıf panosundayken

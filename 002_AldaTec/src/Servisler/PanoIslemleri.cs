@@ -274,16 +274,16 @@ public static class PanoIslemleri
         foreach (var aday in VeriDeposu.Aktif.OgretmenListesi)
         {
             if (ayniDersinOgretmenleri.Contains(aday.No)) continue;
-            var mus = true;
+            var musait = true;
             foreach (var (gun, saat) in saatler)
             {
                 if (MusaitlikHaritasi.OgretmenDurumu(aday, gun, saat) != HucreDurumu.Bos)
                 {
-                    mus = false;
+                    musait = false;
                     break;
                 }
             }
-            if (!mus) continue;
+            if (!musait) continue;
 
             // Taşınan saatler adayın o günlerdeki yüküne eklenir; günlük sınırı
             // aşan aday listeye alınmaz.
@@ -466,11 +466,11 @@ public static class PanoIslemleri
             }
         }
 
-        foreach (var cls in D.SinifListesi)
+        foreach (var sinif in D.SinifListesi)
         {
             for (var g = 1; g <= gunSayisi; g++)
                 for (var s = 1; s <= saatSayisi; s++)
-                    if (cls.OrtakDersNoMatrisi[g, s] != 0) dersteSinif[g, s]++;
+                    if (sinif.OrtakDersNoMatrisi[g, s] != 0) dersteSinif[g, s]++;
         }
 
         var hucreler = new SaatOzeti[gunSayisi + 1, saatSayisi + 1];
@@ -518,16 +518,16 @@ public static class PanoIslemleri
         // with dersliOgretmen.
         foreach (var no in ogretmenNolari)
         {
-            var obj = D.OgretmenIle(no);
-            if (obj == null) continue;
+            var ogretmen = D.OgretmenIle(no);
+            if (ogretmen == null) continue;
             var aday = no == ogretmenNo;
             for (var g = 1; g <= gunSayisi; g++)
                 for (var s = 1; s <= saatSayisi; s++)
                 {
-                    if (obj.KapaliMatrisi[g, s]) kapaliMevcut[g, s]++;
+                    if (ogretmen.KapaliMatrisi[g, s]) kapaliMevcut[g, s]++;
                     // For the teacher being checked, only the proposed matrix counts, not their
                     // current closures. Every other teacher keeps their present state.
-                    if (aday ? onerilen[g, s] : obj.KapaliMatrisi[g, s]) kapaliOneri[g, s]++;
+                    if (aday ? onerilen[g, s] : ogretmen.KapaliMatrisi[g, s]) kapaliOneri[g, s]++;
                 }
         }
 
@@ -542,8 +542,8 @@ public static class PanoIslemleri
 
                 // Mevcut durumda zaten var olan eksiklik bu öğretmenin önerisine
                 // yazılmaz; uyarı yalnızca öneri eksikliği artırıyorsa çıkar.
-                var otherMevcutUsable = sinifSayisi - (dersliOgretmen - kapaliMevcut[g, s]);
-                if (kapasite.Eksik <= otherMevcutUsable) continue;
+                var mevcutEksik = sinifSayisi - (dersliOgretmen - kapaliMevcut[g, s]);
+                if (kapasite.Eksik <= mevcutEksik) continue;
 
                 sonuc.Add(kapasite);
             }

@@ -47,8 +47,8 @@ public sealed class YedekServisi
         var dosya = bilinen ? new FileInfo(yol!) : null;
         // Size is reported only for a file that exists; an unknown or missing path gives 0 and an
         // empty path string.
-        var var_ = dosya?.Exists == true;
-        return new VeriKonumu(bilinen ? Path.GetFullPath(yol!) : "", bilinen, var_, var_ ? dosya!.Length : 0L,
+        var dosyaVar = dosya?.Exists == true;
+        return new VeriKonumu(bilinen ? Path.GetFullPath(yol!) : "", bilinen, dosyaVar, dosyaVar ? dosya!.Length : 0L,
                               Path.GetFullPath(VeriKlasoru), Path.GetFullPath(YedekKlasoru));
     }
 

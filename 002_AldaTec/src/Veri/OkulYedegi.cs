@@ -52,7 +52,7 @@ public static class OkulYedegi
     /// Dosya adı bu okula mı ait? Dizin okula özeldir; bu kontrol dosya adındaki
     /// imza üzerinden ikinci bir yalıtım sağlar (dosya adının başına bakar).
     /// </summary>
-    public static bool Aitmi(string dosyaAdiVeyaYol, int musteriId)
+    public static bool AitMi(string dosyaAdiVeyaYol, int musteriId)
     {
         // Non-positive numbers are rejected here rather than passed to OnEk, which would throw
         // instead of answering no.
@@ -117,10 +117,10 @@ public static class OkulYedegi
         string klasor = Klasor(kok, musteriId);
         if (!Directory.Exists(klasor))
             return Array.Empty<string>();
-        // The wildcard narrows the scan, but Aitmi is still applied because the system wildcard
+        // The wildcard narrows the scan, but AitMi is still applied because the system wildcard
         // match can differ from an exact prefix test.
         return Directory.EnumerateFiles(klasor, OnEk(musteriId) + "*.zip")
-            .Where(y => Aitmi(y, musteriId))
+            .Where(y => AitMi(y, musteriId))
             .OrderByDescending(y => ZamanCoz(y) is DateTime z ? z : File.GetLastWriteTime(y))
             .ToList();
     }
@@ -137,9 +137,9 @@ public static class OkulYedegi
         // an entry directly inside the school folder.
         if (dosyaAdi.Contains('/') || dosyaAdi.Contains('\\') || dosyaAdi.Contains("..", StringComparison.Ordinal))
             return null;
-        // Aitmi also returns false for a non-positive number, so Klasor below never throws from
+        // AitMi also returns false for a non-positive number, so Klasor below never throws from
         // this method.
-        if (!Aitmi(dosyaAdi, musteriId))
+        if (!AitMi(dosyaAdi, musteriId))
             return null;
         if (!dosyaAdi.EndsWith(Uzanti, StringComparison.OrdinalIgnoreCase))
             return null;

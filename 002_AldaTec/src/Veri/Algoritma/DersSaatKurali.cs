@@ -60,12 +60,12 @@ public static class DersSaatKurali
     }
 
     /// <summary>
-    /// Verilen bir başlangıç-bitiş aralığını (lc1..lc2) bu dilimin payı kadar daraltıp
+    /// Verilen bir başlangıç-bitiş aralığını (ilk..son) bu dilimin payı kadar daraltıp
     /// uzunluk kadarlık bir bloğun başlayabileceği alt aralığı döner.
     /// </summary>
-    public static (int BaslangicSaat, int BitisAralikUpper) Aralik(Dilim dilim, int lc1, int lc2, int uzunluk)
+    public static (int BaslangicSaat, int SonBaslangicSaat) Aralik(Dilim dilim, int ilk, int son, int uzunluk)
     {
-        var pencere = lc2 - lc1 + 1;
+        var pencere = son - ilk + 1;
         if (pencere <= 0)
         {
             // An empty or inverted window returns a start greater than its upper bound, so a loop
@@ -81,7 +81,7 @@ public static class DersSaatKurali
         // Both bounds are start hours; for window 1..8, width 3 and block 2, IlkSaatler gives 1..2
         // and the other direction gives 6..7.
         return dilim.Yon == SaatYonu.IlkSaatler
-            ? (lc1, lc1 + pay - uzunluk)
-            : (lc2 - pay + 1, lc2 - uzunluk + 1);
+            ? (ilk, ilk + pay - uzunluk)
+            : (son - pay + 1, son - uzunluk + 1);
     }
 }

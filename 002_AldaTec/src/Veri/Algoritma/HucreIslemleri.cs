@@ -537,13 +537,13 @@ public static class HucreIslemleri
             s.AlinanDersSaati = derslik;
 
             EntityYardimcisi.HareketliMatrisiniDefansifDuzelt(s.HareketliMatrisi);
-            SinifLCBaslangicYap(s, aktifGun, aktifSaat);
+            SinifSaatAraligiBaslangicYap(s, aktifGun, aktifSaat);
         }
         foreach (var l in VeriDeposu.Aktif.TumDerslikler.Values)
             EntityYardimcisi.HareketliMatrisiniDefansifDuzelt(l.HareketliMatrisi);
 
         // Must follow the class set-up, since course ranges are taken from the class ranges.
-        foreach (var c in VeriDeposu.Aktif.TumOrtakDersler.Values) OrtakDersLCYayilimi(c, aktifGun, aktifSaat);
+        foreach (var c in VeriDeposu.Aktif.TumOrtakDersler.Values) OrtakDersSaatAraligiYayilimi(c, aktifGun, aktifSaat);
 
         // Orphaned cells are cleared before the recount so that they are not counted.
         SahipsizHucreleriTemizle();
@@ -554,7 +554,7 @@ public static class HucreIslemleri
     /// Sınıfın hiçbir aktif gününde ilk/son saat tanımlı değilse tüm aktif günleri
     /// 1..aktifSaat yapar.
     /// </summary>
-    private static void SinifLCBaslangicYap(Sinif s, int aktifGun, int aktifSaat)
+    private static void SinifSaatAraligiBaslangicYap(Sinif s, int aktifGun, int aktifSaat)
     {
         var zaten = false;
         for (var g = 1; g <= aktifGun; g++)
@@ -576,14 +576,14 @@ public static class HucreIslemleri
     /// olarak hesaplar. Sınıfı yoksa tüm gün; bir sınıfın aralığı tanımsızsa ya da kesişim
     /// boşsa 0.
     /// </summary>
-    private static void OrtakDersLCYayilimi(OrtakDers c, int aktifGun, int aktifSaat)
+    private static void OrtakDersSaatAraligiYayilimi(OrtakDers c, int aktifGun, int aktifSaat)
     {
         for (var gun = 1; gun <= aktifGun; gun++)
         {
             var ilkSaat = 0;
             // Starts outside the day so that the first class's range always narrows it.
             var sonSaat = aktifSaat + 1;
-            var lcYok = false;
+            var saatAraligiYok = false;
 
             if (c.SinifSayisi == 0)
             {
@@ -600,14 +600,14 @@ public static class HucreIslemleri
                 if (s is null) continue;
                 var sinifIlk = s.GunlukIlkSaat[gun];
                 var sinifSon = s.GunlukSonSaat[gun];
-                if (sinifIlk == 0 || sinifSon == 0) { lcYok = true; break; }
+                if (sinifIlk == 0 || sinifSon == 0) { saatAraligiYok = true; break; }
                 if (sinifIlk > ilkSaat) ilkSaat = sinifIlk;
                 if (sinifSon < sonSaat) sonSaat = sinifSon;
             }
 
             // Zero for both marks a day with no hour where the course can be placed; HucreUygunMu
             // then rejects every hour.
-            if (lcYok || ilkSaat == 0 || ilkSaat > sonSaat)
+            if (saatAraligiYok || ilkSaat == 0 || ilkSaat > sonSaat)
             {
                 c.GunlukIlkSaat[gun] = 0;
                 c.GunlukSonSaat[gun] = 0;

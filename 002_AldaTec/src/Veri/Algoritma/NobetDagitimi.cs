@@ -396,8 +396,8 @@ public static class NobetDagitimi
         {
             // Size 8 lets days 1..7 be indexed directly. Index 0 stays unused.
             var gunlukDers = new int[8];
-            var bindiklen = new HashSet<int>[8];
-            for (int g = 0; g <= 7; g++) bindiklen[g] = new HashSet<int>();
+            var gunlukBinalar = new HashSet<int>[8];
+            for (int g = 0; g <= 7; g++) gunlukBinalar[g] = new HashSet<int>();
 
             for (int gun = 1; gun <= aktifGun; gun++)
                 for (int saat = 1; saat <= toplamSaat; saat++)
@@ -409,7 +409,7 @@ public static class NobetDagitimi
                     if (ders is not null)
                     {
                         int bina = BinaKurali.DersinBinasi(ders);
-                        if (bina > 0) bindiklen[gun].Add(bina);
+                        if (bina > 0) gunlukBinalar[gun].Add(bina);
                     }
                 }
 
@@ -417,7 +417,7 @@ public static class NobetDagitimi
             {
                 Ogretmen = ogretmen,
                 GunlukDers = gunlukDers,
-                GunlukBinalar = bindiklen,
+                GunlukBinalar = gunlukBinalar,
                 GunYukSirasi = YukSirasiCikar(gunlukDers, aktifGun),
                 GecmisYerler = gecmis.Yerleri(ogretmen.No),
             };

@@ -289,10 +289,10 @@ public sealed class OtoDagitim
 
     // The frozen counts are refreshed only after a kept attempt, so the bar moves forward and
     // never shows the temporary drop while a teacher is emptied.
-    var liste2 = Istatistik.Hesapla();
-    _donukToplam = liste2.Toplam;
-    _donukYerlesen = liste2.Yerlesen;
-    _ilerleme?.Report(new(liste2.Toplam, liste2.Yerlesen, liste2.Kalan, ogretmen.No, "", c.No, blok, 0, _sonAsama));
+    var istatistik = Istatistik.Hesapla();
+    _donukToplam = istatistik.Toplam;
+    _donukYerlesen = istatistik.Yerlesen;
+    _ilerleme?.Report(new(istatistik.Toplam, istatistik.Yerlesen, istatistik.Kalan, ogretmen.No, "", c.No, blok, 0, _sonAsama));
     return true;
   }
 

@@ -242,12 +242,12 @@ public sealed class YerlesimAnligi
                 aciliyor.RemoveAll(h => haric.Contains((no, h.Gun, h.Saat)));
             }
             if (kapaniyor.Count == 0 && aciliyor.Count == 0) continue;
-            var nad = adBul(no) ?? "?";
+            var sahipAdi = adBul(no) ?? "?";
             if (kapaniyor.Count > 0)
-                farklar.Add(YeniAyarFarki(no, nad, tur, ad,
+                farklar.Add(YeniAyarFarki(no, sahipAdi, tur, ad,
                     kapatmaMi ? FarkTuru.Kapatildi : FarkTuru.Kilitlendi, "—", Bicimle(kapaniyor)));
             if (aciliyor.Count > 0)
-                farklar.Add(YeniAyarFarki(no, nad, tur, ad,
+                farklar.Add(YeniAyarFarki(no, sahipAdi, tur, ad,
                     kapatmaMi ? FarkTuru.Acildi : FarkTuru.KilitAcildi, Bicimle(aciliyor), "—"));
         }
     }
