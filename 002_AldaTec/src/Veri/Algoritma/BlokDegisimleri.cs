@@ -113,10 +113,10 @@ public static class BlokDegisimleri
         foreach (var (gun, saat, uz) in BlokKonumlari(c)) g.Sil(c.No, uz, gun, saat);
 
         var op = VeriDeposu.Aktif.Ayarlar.OtomatOpsiyonlari;
-        var a5 = Deger(op, 5); var a12 = Deger(op, 12);
+        var bolunebilir = Deger(op, OtomatAyarlari.BlokBolunebilir); var birlesebilir = Deger(op, OtomatAyarlari.BlokBirlesebilir);
         // Options 5 and 12 are switched off only during this placement. The finally block restores
         // them even if placement throws.
-        Ayarla(op, 5, 0); Ayarla(op, 12, 0);
+        Ayarla(op, OtomatAyarlari.BlokBolunebilir, 0); Ayarla(op, OtomatAyarlari.BlokBirlesebilir, 0);
         try
         {
             var k = new KaydirmaliYerlestirici(g, YerlesimKurtarma.AktifGun(), YerlesimKurtarma.AktifSaat(), CancellationToken.None)
@@ -130,7 +130,7 @@ public static class BlokDegisimleri
                 if (!k.Yerlestir(c.No, u)) break;
             }
         }
-        finally { Ayarla(op, 5, a5); Ayarla(op, 12, a12); }
+        finally { Ayarla(op, OtomatAyarlari.BlokBolunebilir, bolunebilir); Ayarla(op, OtomatAyarlari.BlokBirlesebilir, birlesebilir); }
 
         // Success requires full hours and exactly the requested pattern. Otherwise every change in
         // the log is rolled back.

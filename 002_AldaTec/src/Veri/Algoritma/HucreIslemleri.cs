@@ -11,7 +11,7 @@ public static class HucreIslemleri
     //============================================================
     //  OGRETMEN GUNLUK YERLESIM LIMITI
     //============================================================
-    public static int OgretmenGunlukMaks(Ogretmen t) => OtomatAyarlari.Etkin(6, t);
+    public static int OgretmenGunlukMaks(Ogretmen t) => OtomatAyarlari.Etkin(OtomatAyarlari.GunlukMaksSaat, t);
 
     //============================================================
     //  Hareketli — ortak derse dahil varlıklarda bu saat kapalı,

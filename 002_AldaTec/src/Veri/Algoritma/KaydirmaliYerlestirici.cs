@@ -207,7 +207,7 @@ internal sealed class KaydirmaliYerlestirici
         var sonuc = new List<(int, int)>();
         foreach (var gun in gunler)
         {
-            int ilk = c.GunlukIlkSaat[gun], son = Math.Min((int)c.GunlukSonSaat[gun], _saatSayisi);
+            int ilk = c.GunlukIlkSaat[gun], son = Math.Min(c.GunlukSonSaat[gun], _saatSayisi);
             if (ilk <= 0 || son < ilk) continue;
             if (dilimler.Count == 0)
             {
