@@ -36,8 +36,8 @@ public static class KayitIslemleri
         };
         // A new lesson starts placeable in every cell, days 1–7 and periods 1–18, and
         // MumkunHucreler must be indexable up to [7, 18].
-        for (var gun = 1; gun <= 7; gun++)
-            for (var saat = 1; saat <= 18; saat++)
+        for (var gun = 1; gun <= Sabitler.GunSayisi; gun++)
+            for (var saat = 1; saat <= Sabitler.SaatSayisi; saat++)
                 d.MumkunHucreler[gun, saat] = true;
         D.TumDersler[no] = d;
         return d;
@@ -111,7 +111,7 @@ public static class KayitIslemleri
         var k = D.SinifIle(kaynakSinifNo);
         var h = D.SinifIle(hedefSinifNo);
         if (k is null || h is null) return;
-        for (var gun = 1; gun <= 7; gun++)
+        for (var gun = 1; gun <= Sabitler.GunSayisi; gun++)
         {
             h.GunlukIlkSaat[gun] = k.GunlukIlkSaat[gun];
             h.GunlukSonSaat[gun] = k.GunlukSonSaat[gun];

@@ -11,7 +11,7 @@ public static class NobetIslemleri
     /// The day count is clamped to 1–7, so a zero or oversized setting still yields at least one
     /// and at most seven days.
     /// </summary>
-    private static int AktifGun => Math.Clamp(D.Ayarlar.GunSayisi, 1, 7);
+    private static int AktifGun => Math.Clamp(D.Ayarlar.GunSayisi, 1, Sabitler.GunSayisi);
     private static readonly StringComparer TurkceKarsilastirici =
         StringComparer.Create(System.Globalization.CultureInfo.GetCultureInfo("tr-TR"), true);
 

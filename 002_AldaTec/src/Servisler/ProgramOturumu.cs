@@ -36,12 +36,12 @@ public sealed class ProgramOturumu
         Depo.TumProgramlar.GetValueOrDefault(AktifProgramNo);
 
     /// <summary>Gün sayısı; 1 ile 7 arasına sınırlanır.</summary>
-    public int GunSayisi => Math.Clamp(Ayarlar.GunSayisi, 1, 7);
+    public int GunSayisi => Math.Clamp(Ayarlar.GunSayisi, 1, Sabitler.GunSayisi);
 
     /// <summary>
     /// Hour count is clamped to 1..18 whatever the settings hold.
     /// </summary>
-    public int SaatSayisi => Math.Clamp(Ayarlar.SaatSayisi, 1, 18);
+    public int SaatSayisi => Math.Clamp(Ayarlar.SaatSayisi, 1, Sabitler.SaatSayisi);
 
     /// <summary>
     /// Index 0 is blank so a day number 1..7 indexes the name directly.
@@ -60,14 +60,14 @@ public sealed class ProgramOturumu
         // Out-of-range or blank custom names fall back to the standard list; clamping keeps even
         // gun 0 or 9 inside it, e.g. 9 gives the name at index 7.
         if (gun < 1 || gun >= Ayarlar.GunAdlari.Length || string.IsNullOrWhiteSpace(Ayarlar.GunAdlari[gun]))
-            return VarsayilanGunAdlari[Math.Clamp(gun, 1, 7)];
+            return VarsayilanGunAdlari[Math.Clamp(gun, 1, Sabitler.GunSayisi)];
         return Ayarlar.GunAdlari[gun];
     }
 
     public string KisaGunAdi(int gun)
     {
         if (gun < 1 || gun >= Ayarlar.KisaGunAdlari.Length || string.IsNullOrWhiteSpace(Ayarlar.KisaGunAdlari[gun]))
-            return VarsayilanKisaGunAdlari[Math.Clamp(gun, 1, 7)];
+            return VarsayilanKisaGunAdlari[Math.Clamp(gun, 1, Sabitler.GunSayisi)];
         return Ayarlar.KisaGunAdlari[gun];
     }
 

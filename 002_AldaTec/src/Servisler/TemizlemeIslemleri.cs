@@ -38,8 +38,8 @@ public static class TemizlemeIslemleri
         int silinen = 0;
         // The matrices are indexed from 1, with days 1..7 and periods 1..18; index 0 in each
         // dimension is never read.
-        for (int g = 1; g <= 7; g++)
-            for (int s = 1; s <= 18; s++)
+        for (int g = 1; g <= Sabitler.GunSayisi; g++)
+            for (int s = 1; s <= Sabitler.SaatSayisi; s++)
             {
                 int no = ortakDersNo[g, s];
                 // A cell that holds a shared lesson but no elective is unlocked below. A closed
@@ -88,8 +88,8 @@ public static class TemizlemeIslemleri
     private static int MatristekiYerlesimleriTemizle(int[,] ortakDersNo, bool[,] hareketli)
     {
         int silinen = 0;
-        for (int g = 1; g <= 7; g++)
-            for (int s = 1; s <= 18; s++)
+        for (int g = 1; g <= Sabitler.GunSayisi; g++)
+            for (int s = 1; s <= Sabitler.SaatSayisi; s++)
             {
                 int no = ortakDersNo[g, s];
                 // Only movable cells are cleared, so fixed placements stay where they are.
@@ -110,8 +110,8 @@ public static class TemizlemeIslemleri
         int silinen = 0;
 
         foreach (var o in D.TumOgretmenler.Values)
-            for (int g = 1; g <= 7; g++)
-                for (int s = 1; s <= 18; s++)
+            for (int g = 1; g <= Sabitler.GunSayisi; g++)
+                for (int s = 1; s <= Sabitler.SaatSayisi; s++)
                     if (o.DersDisiMatrisi[g, s] > 0)
                     {
                         o.DersDisiMatrisi[g, s] = 0;
@@ -122,8 +122,8 @@ public static class TemizlemeIslemleri
                     }
 
         foreach (var s in D.TumSiniflar.Values)
-            for (int g = 1; g <= 7; g++)
-                for (int ss = 1; ss <= 18; ss++)
+            for (int g = 1; g <= Sabitler.GunSayisi; g++)
+                for (int ss = 1; ss <= Sabitler.SaatSayisi; ss++)
                     if (s.DersDisiMatrisi[g, ss] > 0)
                     {
                         s.DersDisiMatrisi[g, ss] = 0;
@@ -140,8 +140,8 @@ public static class TemizlemeIslemleri
     {
         int silinen = 0;
         foreach (var o in D.TumOgretmenler.Values)
-            for (int g = 1; g <= 7; g++)
-                for (int s = 1; s <= 18; s++)
+            for (int g = 1; g <= Sabitler.GunSayisi; g++)
+                for (int s = 1; s <= Sabitler.SaatSayisi; s++)
                 {
                     var ortakNo = o.OrtakDersNoMatrisi[g, s];
                     if (ortakNo == 0) continue;
@@ -243,7 +243,7 @@ public static class TemizlemeIslemleri
             if (o.OtomatikIzinGunu < 1) continue;
             // Only the low 18 bits are checked, one bit per period; a teacher with
             // OtomatikIzinGunu below 1 adds nothing.
-            for (int bit = 0; bit < 18; bit++)
+            for (int bit = 0; bit < Sabitler.SaatSayisi; bit++)
                 if ((o.OtomatikIzinSaatleri & (1 << bit)) != 0)
                     toplam++;
         }

@@ -104,8 +104,8 @@ public static class OrtakDersIslemleri
         od.SinifNolari[1] = sinifNo;
 
         // Every cell of a new group starts as movable.
-        for (int gun = 1; gun <= 7; gun++)
-            for (int s = 1; s <= 18; s++)
+        for (int gun = 1; gun <= Sabitler.GunSayisi; gun++)
+            for (int s = 1; s <= Sabitler.SaatSayisi; s++)
                 od.HareketliMatrisi[gun, s] = true;
 
         VeriDeposu.Aktif.TumOrtakDersler[no] = od;
@@ -126,8 +126,8 @@ public static class OrtakDersIslemleri
         if (od is null)
             return;
 
-        for (int gun = 1; gun <= 7; gun++)
-            for (int s = 1; s <= 18; s++)
+        for (int gun = 1; gun <= Sabitler.GunSayisi; gun++)
+            for (int s = 1; s <= Sabitler.SaatSayisi; s++)
             {
                 if (Algoritma.HucreIslemleri.OrtakDersYerlesikMi(od, gun, s))
                     Algoritma.HucreIslemleri.HucreyiTemizle(gun, s, ortakDersNo);
@@ -202,9 +202,9 @@ public static class OrtakDersIslemleri
         if (o is null)
             return;
 
-        for (int gun = 1; gun <= 7; gun++)
+        for (int gun = 1; gun <= Sabitler.GunSayisi; gun++)
         {
-            for (int s = 1; s <= 18; s++)
+            for (int s = 1; s <= Sabitler.SaatSayisi; s++)
             {
                 if (o.OrtakDersNoMatrisi[gun, s] == ortakDersNo)
                 {
@@ -244,9 +244,9 @@ public static class OrtakDersIslemleri
         if (eski is null || yeni is null)
             return;
 
-        for (int gun = 1; gun <= 7; gun++)
+        for (int gun = 1; gun <= Sabitler.GunSayisi; gun++)
         {
-            for (int s = 1; s <= 18; s++)
+            for (int s = 1; s <= Sabitler.SaatSayisi; s++)
             {
                 // Each cell the old teacher held for this group is moved one-for-one to the new
                 // teacher, keeping both counters in step with their grids.
@@ -305,9 +305,9 @@ public static class OrtakDersIslemleri
         Derslik? derslik = VeriDeposu.Aktif.DerslikIle(derslikNo);
         if (derslik is not null)
         {
-            for (int gun = 1; gun <= 7; gun++)
+            for (int gun = 1; gun <= Sabitler.GunSayisi; gun++)
             {
-                for (int s = 1; s <= 18; s++)
+                for (int s = 1; s <= Sabitler.SaatSayisi; s++)
                 {
                     if (derslik.OrtakDersNoMatrisi[gun, s] == ortakDersNo)
                     {
@@ -362,9 +362,9 @@ public static class OrtakDersIslemleri
         Sinif? sinif = VeriDeposu.Aktif.SinifIle(sinifNo);
         if (sinif is not null)
         {
-            for (int gun = 1; gun <= 7; gun++)
+            for (int gun = 1; gun <= Sabitler.GunSayisi; gun++)
             {
-                for (int s = 1; s <= 18; s++)
+                for (int s = 1; s <= Sabitler.SaatSayisi; s++)
                 {
                     if (sinif.OrtakDersNoMatrisi[gun, s] == ortakDersNo)
                     {

@@ -50,7 +50,7 @@ public static class SinifYardimcisi
     public static int HaftalikSlotSayisi(Sinif sinif)
     {
         // Capped at 7 because the per-day arrays only hold days 1..7.
-        int gunSayisi = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, 7);
+        int gunSayisi = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, Sabitler.GunSayisi);
         int toplam = 0;
         for (int gun = 1; gun <= gunSayisi; gun++)
             toplam += GunlukSlotSayisi(sinif.GunlukIlkSaat[gun], sinif.GunlukSonSaat[gun]);

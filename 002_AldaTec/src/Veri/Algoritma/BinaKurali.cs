@@ -88,8 +88,8 @@ public static class BinaKurali
         if (!Etkin) yield break;
         // Limited to 7 days and 18 slots, which appear to be the matrix dimensions also used by
         // BlokKonumlari.
-        var aktifGun = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, 7);
-        var aktifSaat = Math.Min(VeriDeposu.Aktif.Ayarlar.SaatSayisi, 18);
+        var aktifGun = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, Sabitler.GunSayisi);
+        var aktifSaat = Math.Min(VeriDeposu.Aktif.Ayarlar.SaatSayisi, Sabitler.SaatSayisi);
         foreach (var t in VeriDeposu.Aktif.OgretmenListesi)
             for (var g = 1; g <= aktifGun; g++)
                 for (var s = 1; s < aktifSaat; s++)

@@ -66,8 +66,8 @@ public static class BlokDegisimleri
     private static List<(int Gun, int Saat, int Uzunluk)> BlokKonumlari(OrtakDers c)
     {
         var d = new List<(int, int, int)>();
-        for (var g = 1; g <= 7; g++)
-            for (var s = 1; s <= 18; s++)
+        for (var g = 1; g <= Sabitler.GunSayisi; g++)
+            for (var s = 1; s <= Sabitler.SaatSayisi; s++)
             {
                 if (!HucreIslemleri.OrtakDersYerlesikMi(c, g, s)) continue;
                 // Only the cell where a block starts is counted. A start value of 0 is taken as a

@@ -30,7 +30,7 @@ public static class HucreIslemleri
                 var saatNo = saat + b;
                 // Only teachers are also checked for closed hours and out-of-lesson marks; classes
                 // and rooms only check the lock.
-                if (saatNo > 18) return false;
+                if (saatNo > Sabitler.SaatSayisi) return false;
                 if (t.KapaliMatrisi[gun, saatNo]) return false;
                 if (!t.HareketliMatrisi[gun, saatNo]) return false;
                 if (t.DersDisiMatrisi[gun, saatNo] > 0) return false;
@@ -43,7 +43,7 @@ public static class HucreIslemleri
             for (var b = 0; b < ardisikSaat; b++)
             {
                 var saatNo = saat + b;
-                if (saatNo > 18) return false;
+                if (saatNo > Sabitler.SaatSayisi) return false;
                 if (!s.HareketliMatrisi[gun, saatNo]) return false;
             }
         }
@@ -54,7 +54,7 @@ public static class HucreIslemleri
             for (var b = 0; b < ardisikSaat; b++)
             {
                 var saatNo = saat + b;
-                if (saatNo > 18) return false;
+                if (saatNo > Sabitler.SaatSayisi) return false;
                 if (!l.HareketliMatrisi[gun, saatNo]) return false;
             }
         }
@@ -219,9 +219,9 @@ public static class HucreIslemleri
         // Öğretmen matrisleri için
         foreach (var t in VeriDeposu.Aktif.TumOgretmenler.Values)
         {
-            for (var g = 1; g <= 7; g++)
+            for (var g = 1; g <= Sabitler.GunSayisi; g++)
             {
-                for (var s = 1; s <= 18; s++)
+                for (var s = 1; s <= Sabitler.SaatSayisi; s++)
                 {
                     var no = t.OrtakDersNoMatrisi[g, s];
                     if (no == 0) continue;
@@ -239,9 +239,9 @@ public static class HucreIslemleri
         // Sınıf matrisleri için
         foreach (var k in VeriDeposu.Aktif.TumSiniflar.Values)
         {
-            for (var g = 1; g <= 7; g++)
+            for (var g = 1; g <= Sabitler.GunSayisi; g++)
             {
-                for (var s = 1; s <= 18; s++)
+                for (var s = 1; s <= Sabitler.SaatSayisi; s++)
                 {
                     var no = k.OrtakDersNoMatrisi[g, s];
                     if (no == 0) continue;
@@ -258,9 +258,9 @@ public static class HucreIslemleri
         // Derslik matrisleri için
         foreach (var l in VeriDeposu.Aktif.TumDerslikler.Values)
         {
-            for (var g = 1; g <= 7; g++)
+            for (var g = 1; g <= Sabitler.GunSayisi; g++)
             {
-                for (var s = 1; s <= 18; s++)
+                for (var s = 1; s <= Sabitler.SaatSayisi; s++)
                 {
                     var no = l.OrtakDersNoMatrisi[g, s];
                     if (no == 0) continue;
@@ -298,9 +298,9 @@ public static class HucreIslemleri
         foreach (var s in VeriDeposu.Aktif.TumSiniflar.Values) { s.YerlesmisHucreSayisi = 0; Array.Clear(s.GunlukYerlesen); }
         foreach (var l in VeriDeposu.Aktif.TumDerslikler.Values) { l.YerlesmisHucreSayisi = 0; Array.Clear(l.GunlukYerlesen); }
 
-        for (var gun = 1; gun <= 7; gun++)
+        for (var gun = 1; gun <= Sabitler.GunSayisi; gun++)
         {
-            for (var saat = 1; saat <= 18; saat++)
+            for (var saat = 1; saat <= Sabitler.SaatSayisi; saat++)
             {
                 foreach (var t in VeriDeposu.Aktif.TumOgretmenler.Values)
                     if (t.OrtakDersNoMatrisi[gun, saat] != 0)
@@ -321,9 +321,9 @@ public static class HucreIslemleri
         foreach (var c in VeriDeposu.Aktif.TumOrtakDersler.Values)
         {
             // Hangi hücreler bu ortak derse ait sayılıyor ("no" ile eşleşiyor mu)
-            for (var g = 1; g <= 7; g++)
+            for (var g = 1; g <= Sabitler.GunSayisi; g++)
             {
-                for (var s = 1; s <= 18; s++)
+                for (var s = 1; s <= Sabitler.SaatSayisi; s++)
                     if (OrtakDersYerlesikMi(c, g, s))
                     {
                         c.YerlesmisSaat++;
@@ -382,7 +382,7 @@ public static class HucreIslemleri
                 c.BlokGunMatrisi[gun, b] = gun;
             }
         }
-        if (saat < 18 && s.OrtakDersNoMatrisi[gun, saat] == s.OrtakDersNoMatrisi[gun, saat + 1])
+        if (saat < Sabitler.SaatSayisi && s.OrtakDersNoMatrisi[gun, saat] == s.OrtakDersNoMatrisi[gun, saat + 1])
         {
             // Joins the following block onto the block now holding this hour, and rewrites its
             // start and length on every hour.
@@ -416,7 +416,7 @@ public static class HucreIslemleri
                 c.BlokGunMatrisi[gun, b] = gun;
             }
         }
-        if (saat < 18 && s.OrtakDersNoMatrisi[gun, saat] == s.OrtakDersNoMatrisi[gun, saat + 1])
+        if (saat < Sabitler.SaatSayisi && s.OrtakDersNoMatrisi[gun, saat] == s.OrtakDersNoMatrisi[gun, saat + 1])
         {
             // The part after the removed hour starts at the next hour, e.g. block 2..5 with hour 4
             // removed: 5..5, length 1.
@@ -506,8 +506,8 @@ public static class HucreIslemleri
         OtomatAyarlari.SurumGecisiUygula();
         // Days are held to 7 and hours to 18, the matrix bounds; zero or negative settings fall
         // back to 5 days and 8 hours.
-        var aktifGun = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, 7);
-        var aktifSaat = Math.Min(VeriDeposu.Aktif.Ayarlar.SaatSayisi, 18);
+        var aktifGun = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, Sabitler.GunSayisi);
+        var aktifSaat = Math.Min(VeriDeposu.Aktif.Ayarlar.SaatSayisi, Sabitler.SaatSayisi);
         if (aktifGun <= 0) aktifGun = 5;
         if (aktifSaat <= 0) aktifSaat = 8;
 

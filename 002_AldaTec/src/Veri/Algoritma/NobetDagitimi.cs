@@ -16,7 +16,7 @@ public static class NobetDagitimi
     public static Sonuc Dagit(bool kilitliKoru = true, NobetGecmisi? gecmis = null)
     {
         VeriDeposu depo = VeriDeposu.Aktif;
-        int aktifGun = Math.Clamp(depo.Ayarlar.GunSayisi, 1, 7);
+        int aktifGun = Math.Clamp(depo.Ayarlar.GunSayisi, 1, Sabitler.GunSayisi);
         NobetAyarlari ayar = depo.Ayarlar.Nobet;
 
         // Tutarsız satırları temizle.
@@ -390,14 +390,14 @@ public static class NobetDagitimi
     {
         VeriDeposu depo = VeriDeposu.Aktif;
         // Hours are clamped to 1..18. OrtakDersNoMatrisi is indexed on this range.
-        int toplamSaat = Math.Clamp(depo.Ayarlar.SaatSayisi, 1, 18);
+        int toplamSaat = Math.Clamp(depo.Ayarlar.SaatSayisi, 1, Sabitler.SaatSayisi);
         var sonuc = new Dictionary<int, Profil>();
         foreach (Ogretmen ogretmen in depo.OgretmenListesi)
         {
             // Size 8 lets days 1..7 be indexed directly. Index 0 stays unused.
             var gunlukDers = new int[8];
             var gunlukBinalar = new HashSet<int>[8];
-            for (int g = 0; g <= 7; g++) gunlukBinalar[g] = new HashSet<int>();
+            for (int g = 0; g <= Sabitler.GunSayisi; g++) gunlukBinalar[g] = new HashSet<int>();
 
             for (int gun = 1; gun <= aktifGun; gun++)
                 for (int saat = 1; saat <= toplamSaat; saat++)

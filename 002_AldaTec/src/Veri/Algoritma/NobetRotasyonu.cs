@@ -24,7 +24,7 @@ public static class NobetRotasyonu
     public static Sonuc Donder()
     {
         var d = VeriDeposu.Aktif;
-        int k = Math.Clamp(d.Ayarlar.GunSayisi, 1, 7);
+        int k = Math.Clamp(d.Ayarlar.GunSayisi, 1, Sabitler.GunSayisi);
         var ayar = d.Ayarlar.Nobet;
         NobetIslemleri.TutarsizlariTemizle();
 

@@ -298,8 +298,8 @@ public sealed class OtoDagitim
 
   private static void OgretmeniBosalt(Ogretmen t)
   {
-    for (int g = 1; g <= 7; g++)
-      for (int s = 1; s <= 18; s++)
+    for (int g = 1; g <= Sabitler.GunSayisi; g++)
+      for (int s = 1; s <= Sabitler.SaatSayisi; s++)
       {
         int kayit = t.OrtakDersNoMatrisi[g, s];
         // Only movable cells are cleared, and lessons in an elective group are left in place.
@@ -313,8 +313,8 @@ public sealed class OtoDagitim
   private void IzinGunleriniVer(int? ogretmenNo = null)
   {
     // Days are capped at 7 and hours at 18 to match the matrix bounds used elsewhere.
-    int gun = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, 7);
-    int saat = Math.Min(VeriDeposu.Aktif.Ayarlar.SaatSayisi, 18);
+    int gun = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, Sabitler.GunSayisi);
+    int saat = Math.Min(VeriDeposu.Aktif.Ayarlar.SaatSayisi, Sabitler.SaatSayisi);
     if (gun <= 0) gun = 5;   // ayar okunmadıysa savunmacı ön değer
     if (saat <= 0) saat = 8;
 
@@ -331,7 +331,7 @@ public sealed class OtoDagitim
       var sinif = VeriDeposu.Aktif.SinifIle(c.SinifNolari[i]);
       if (sinif is null) continue;
       int kapasite = 0;
-      for (int g = 1; g <= 7; g++)
+      for (int g = 1; g <= Sabitler.GunSayisi; g++)
       {
         int s0 = sinif.GunlukIlkSaat[g], s1 = sinif.GunlukSonSaat[g];
         if (s0 > 0 && s1 > 0) kapasite += s1 - s0 + 1;
@@ -415,8 +415,8 @@ public sealed class OtoDagitim
 
   private static KaydirmaliYerlestirici MotorOlustur(CancellationToken iptal)
   {
-    int gun = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, 7);
-    int saat = Math.Min(VeriDeposu.Aktif.Ayarlar.SaatSayisi, 18);
+    int gun = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, Sabitler.GunSayisi);
+    int saat = Math.Min(VeriDeposu.Aktif.Ayarlar.SaatSayisi, Sabitler.SaatSayisi);
     if (gun <= 0) gun = 5;  // ayar okunmadıysa savunmacı ön değer
     if (saat <= 0) saat = 8;
     return new KaydirmaliYerlestirici(new YerlesimGunlugu(), gun, saat, iptal);
@@ -541,8 +541,8 @@ public sealed class OtoDagitim
   private static List<(int G, int S, int Uzunluk)> MevcutBlokKonumlari(OrtakDers c)
   {
     var sonuc = new List<(int G, int S, int Uzunluk)>();
-    for (int g = 1; g <= 7; g++)
-      for (int s = 1; s <= 18; s++)
+    for (int g = 1; g <= Sabitler.GunSayisi; g++)
+      for (int s = 1; s <= Sabitler.SaatSayisi; s++)
       {
         if (!HucreIslemleri.OrtakDersYerlesikMi(c, g, s)) continue;
         int baslangic = c.BlokBaslangicSaatMatrisi[g, s];

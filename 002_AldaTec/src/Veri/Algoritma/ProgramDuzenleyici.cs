@@ -237,14 +237,14 @@ namespace AldaTec.Veri.Algoritma
         private static int AktifGun()
         {
             // Days are capped at 7 and a zero or negative setting falls back to 5.
-            int n = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, 7);
+            int n = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, Sabitler.GunSayisi);
             return n <= 0 ? 5 : n;
         }
 
         private static int AktifSaat()
         {
             // Periods are capped at 18 and a zero or negative setting falls back to 8.
-            int n = Math.Min(VeriDeposu.Aktif.Ayarlar.SaatSayisi, 18);
+            int n = Math.Min(VeriDeposu.Aktif.Ayarlar.SaatSayisi, Sabitler.SaatSayisi);
             return n <= 0 ? 8 : n;
         }
 

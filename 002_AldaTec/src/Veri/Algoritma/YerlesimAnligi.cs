@@ -95,8 +95,8 @@ public sealed class YerlesimAnligi
         foreach (var od in VeriDeposu.Aktif.TumOrtakDersler.Values)
         {
             List<Hucre>? h = null;
-            for (var g = 1; g <= 7; g++)
-                for (var s = 1; s <= 18; s++)
+            for (var g = 1; g <= Sabitler.GunSayisi; g++)
+                for (var s = 1; s <= Sabitler.SaatSayisi; s++)
                     if (HucreIslemleri.OrtakDersYerlesikMi(od, g, s))
                         (h ??= []).Add(new Hucre(g, s));
             // Only lessons with at least one placed cell get a key. An unplaced lesson has no
@@ -136,8 +136,8 @@ public sealed class YerlesimAnligi
     private static List<Hucre>? Topla(Func<int, int, bool> kosul)
     {
         List<Hucre>? list = null;
-        for (var g = 1; g <= 7; g++)
-            for (var s = 1; s <= 18; s++)
+        for (var g = 1; g <= Sabitler.GunSayisi; g++)
+            for (var s = 1; s <= Sabitler.SaatSayisi; s++)
                 if (kosul(g, s))
                     (list ??= []).Add(new Hucre(g, s));
         return list;
@@ -276,7 +276,7 @@ public sealed class YerlesimAnligi
     public static int GeriYukle(YerlesimAnligi anlik)
     {
         foreach (var od in VeriDeposu.Aktif.TumOrtakDersler.Values.ToList())
-            for (var g = 1; g <= 7; g++)
+            for (var g = 1; g <= Sabitler.GunSayisi; g++)
                 for (var s = 18; s >= 1; s--)
                     if (HucreIslemleri.OrtakDersYerlesikMi(od, g, s))
                         HucreIslemleri.HucreyiTemizle(g, s, od.No);
@@ -325,8 +325,8 @@ public sealed class YerlesimAnligi
     private static void AyarlariUygula(
         bool[,] kapaliMatris, bool[,] hareketliMatris, List<Hucre>? kapali, List<Hucre>? sabit)
     {
-        for (var g = 1; g <= 7; g++)
-            for (var s = 1; s <= 18; s++)
+        for (var g = 1; g <= Sabitler.GunSayisi; g++)
+            for (var s = 1; s <= Sabitler.SaatSayisi; s++)
             { kapaliMatris[g, s] = false; hareketliMatris[g, s] = true; }
         if (kapali != null)
             foreach (var h in kapali) kapaliMatris[h.Gun, h.Saat] = true;

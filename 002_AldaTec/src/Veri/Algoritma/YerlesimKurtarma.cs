@@ -362,7 +362,7 @@ public static class YerlesimKurtarma
     {
         // The day count is capped at 7 and falls back to 5 when not positive: 9 gives 7, and 0
         // gives 5.
-        int toplam = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, 7);
+        int toplam = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, Sabitler.GunSayisi);
         return toplam > 0 ? toplam : 5;
     }
 
@@ -370,7 +370,7 @@ public static class YerlesimKurtarma
     {
         // The hour count is capped at 18 and falls back to 8 when not positive: 20 gives 18, and 0
         // gives 8.
-        int toplam = Math.Min(VeriDeposu.Aktif.Ayarlar.SaatSayisi, 18);
+        int toplam = Math.Min(VeriDeposu.Aktif.Ayarlar.SaatSayisi, Sabitler.SaatSayisi);
         return toplam > 0 ? toplam : 8;
     }
 

@@ -79,7 +79,7 @@ namespace AldaTec.Veri.Algoritma
         public static HucreSonucu HucreyiDegerlendir(OrtakDers c, int gun, int saat, int blokUzunlugu)
         {
             // Hours are capped at 18 so matrix reads stay within the matrices that index by hour.
-            int aktifSaat = Math.Min(VeriDeposu.Aktif.Ayarlar.SaatSayisi, 18);
+            int aktifSaat = Math.Min(VeriDeposu.Aktif.Ayarlar.SaatSayisi, Sabitler.SaatSayisi);
 
             // Gün kapalı mı — dersin o günkü aralığı üzerinden okunuyor
             int aralikBas = c.GunlukIlkSaat[gun];
@@ -197,7 +197,7 @@ namespace AldaTec.Veri.Algoritma
             if (c.GunlukYerlesen[gun] == 0) return false;   // bu gün henüz boşsa engel yok
 
             // Days are capped at 7 to match the day index range used by the per-day arrays.
-            int gunSayisi = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, 7);
+            int gunSayisi = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, Sabitler.GunSayisi);
             for (int diger = 1; diger <= gunSayisi; diger++)
             {
                 if (diger == gun) continue;
@@ -218,8 +218,8 @@ namespace AldaTec.Veri.Algoritma
         public static string DersRaporu(OrtakDers c)
         {
             var sb = new StringBuilder();
-            int gunSayisi = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, 7);
-            int saatSayisi = Math.Min(VeriDeposu.Aktif.Ayarlar.SaatSayisi, 18);
+            int gunSayisi = Math.Min(VeriDeposu.Aktif.Ayarlar.GunSayisi, Sabitler.GunSayisi);
+            int saatSayisi = Math.Min(VeriDeposu.Aktif.Ayarlar.SaatSayisi, Sabitler.SaatSayisi);
             Ders ders = VeriDeposu.Aktif.DersIle(c.DersNo);
             // kalan is the number of hours still missing from the weekly total, e.g. 5 weekly - 3
             // placed = 2.
